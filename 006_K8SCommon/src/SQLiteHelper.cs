@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+
+namespace K8S.Common
+{
+    public class SQLiteHelper
+    {
+        static readonly string connStr;
+        /// <summary>
+        /// Returns null on failure, so callers' using blocks hit a null reference that their catch
+        /// turns into the error value.
+        /// </summary>
+        public static SQLiteConnection OpenConection()
+        {
+            try
+            {
+                SQLiteConnection conection = new SQLiteConnection(connStr);
+                conection.Open();
+                return conection;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+        /// <summary>
+        /// 执行查询命令(异常返回0)
+        /// </summary>
+        /// <param name="commandText">SQL命令字符串</param>
+        /// <param name="paras">参数字符</param>
+        /// <returns>执行结果</returns>
+        public static int ExecuteNonQuery(string commandText, SQLiteParameter[] paras)
+        {
+            try
+            {
+                using (SQLiteConnection conn = OpenConection())
+                {
+                    SQLiteCommand cmd = conn.CreateCommand();
+                    cmd.CommandText = commandText;
+                    if (paras != null && paras.Length > 0)
+                    {
+                        cmd.Parameters.AddRange(paras);
+                    }
+                    int returnValue = cmd.ExecuteNonQuery();
+                    conn.Close();
+                    return returnValue;
+                }
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// 执行事务命令。
+        /// </summary>
+        /// <param name="commandText">带有事务的SQL语句</param>
+        /// <param name="paras">参数字符</param>
+        /// <returns>受影响行数，异常返回值为0</returns>
+        public static int ExecuteTransactNonQuery(string commandText, SQLiteParameter[] paras)
+        {
+            int returnValue = 0;
+            SQLiteTransaction transaction = null;
+            try
+            {
+                using (SQLiteConnection con = OpenConection())
+                {
+                    // The transaction variable stays set after disposal, so the catch may call
+                    // Rollback on a disposed transaction.
+                    using (transaction = con.BeginTransaction())
+                    {
+                        using (SQLiteCommand cmd = con.CreateCommand())
+                        {
+                            cmd.CommandText = commandText;
+                            if (paras != null && paras.Length > 0)
+                            {
+                                cmd.Parameters.AddRange(paras);
+                            }
+                            returnValue = cmd.ExecuteNonQuery();
+                            transaction.Commit();
+                            con.Close();
+                            return returnValue;
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                if (transaction != null)
+                {
+                    // A rollback exception here escapes the method.
+                    transaction.Rollback();
+                }
+                return 0;
+            }
+        }
+        /// <summary>
+        /// 执行查询命令(异常返回Null)
+        /// </summary>
+        /// <param name="commandText">SQL命令字符串</param>
+        /// <param name="paras">参数字符</param>
+        /// <returns>返回的是查询结果的第一行第一列的值</returns>
+        public static object ExecuteScalar(string commandText, SQLiteParameter[] paras)
+        {
+            try
+            {
+                using (SQLiteConnection conn = OpenConection())
+                {
+                    SQLiteCommand cmd = conn.CreateCommand();
+                    cmd.CommandText = commandText;
+                    if (paras != null && paras.Length > 0)
+                    {
+                        cmd.Parameters.AddRange(paras);
+                    }
+                    object returnValue = cmd.ExecuteScalar();
+                    conn.Close();
+                    return returnValue;
+                }
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+    }
+}
