@@ -112,7 +112,7 @@ namespace K8S.Client
             }
             else if (tag == "2")
             {
-                PopupManager.ShowDialog("请联系客服修改密码！", PopupStyle.info, "提示");
+                PopupManager.ShowDialog("请联系客服修改密码！", PopupStyle.Information, "提示");
             }
             else if (tag == "3")
             {
@@ -195,20 +195,20 @@ namespace K8S.Client
             string account = cbAccounts.Text.Trim();
             if (account == "")
             {
-                PopupManager.ShowDialog("账户不能为空！", PopupStyle.info, "警告");
+                PopupManager.ShowDialog("账户不能为空！", PopupStyle.Information, "警告");
                 return;
             }
             string pwd = txtPwd.Password.Trim();
             if (pwd == "")
             {
-                PopupManager.ShowDialog("密码不能为空！", PopupStyle.info, "警告");
+                PopupManager.ShowDialog("密码不能为空！", PopupStyle.Information, "警告");
                 return;
             }
             if (borderWarn.Visibility == System.Windows.Visibility.Visible)
             {
                 if (this.chkRead.IsChecked != true)
                 {
-                    PopupManager.ShowDialog("请阅读风险告知书！", PopupStyle.info, "警告");
+                    PopupManager.ShowDialog("请阅读风险告知书！", PopupStyle.Information, "警告");
                     return;
                 }
             }
@@ -230,7 +230,7 @@ namespace K8S.Client
             {
                 if (HttpHelper.ExceptionOccur(ev))
                 {
-                    PopupManager.ShowDialog("登录失败，出现错误！", PopupStyle.info, "警告");
+                    PopupManager.ShowDialog("登录失败，出现错误！", PopupStyle.Information, "警告");
                     this.borderLogin.IsEnabled = true;
                     this.txtLogin.Text = "登  录";
                     return;
@@ -238,7 +238,7 @@ namespace K8S.Client
                 try
                 {
                     string result = Encoding.UTF8.GetString(ev.Result);
-                    JsonResult jsonResult = JsonHelper.DeserializeResult(result, InterfaceType.Query);
+                    JsonResult jsonResult = JsonHelper.DeserializeResult(result, InterfaceType.API);
                     if (jsonResult != null)
                     {
                         if (jsonResult.Success == "true")
@@ -270,7 +270,7 @@ namespace K8S.Client
                                 {
                                     this.borderLogin.IsEnabled = true;
                                     this.txtLogin.Text = "登  录";
-                                    PopupManager.ShowDialog("登录信息有误！", PopupStyle.info, "警告");
+                                    PopupManager.ShowDialog("登录信息有误！", PopupStyle.Information, "警告");
                                     return;
                                 }
                                 UserInfo user = UserInfoProvider.User;
@@ -325,7 +325,7 @@ namespace K8S.Client
                                     }
                                     else
                                     {
-                                        PopupManager.ShowDialog("未获取到产品列表！", PopupStyle.info, "警告");
+                                        PopupManager.ShowDialog("未获取到产品列表！", PopupStyle.Information, "警告");
                                         this.borderLogin.IsEnabled = true;
                                         this.txtLogin.Text = "登  录";
                                     }
@@ -335,7 +335,7 @@ namespace K8S.Client
                             {
                                 this.borderLogin.IsEnabled = true;
                                 this.txtLogin.Text = "登  录";
-                                PopupManager.ShowDialog(jsonResult.Message, PopupStyle.info, "警告");
+                                PopupManager.ShowDialog(jsonResult.Message, PopupStyle.Information, "警告");
                                 SaveAccountInfo(account, "", DateTime.Now.ToString("yyyyMMddHHmmss"), accountType + "", false);
                             }
 
@@ -344,7 +344,7 @@ namespace K8S.Client
                         {
                             this.borderLogin.IsEnabled = true;
                             this.txtLogin.Text = "登  录";
-                            PopupManager.ShowDialog(jsonResult.Message, PopupStyle.info, "警告");
+                            PopupManager.ShowDialog(jsonResult.Message, PopupStyle.Information, "警告");
                             SaveAccountInfo(account, "", DateTime.Now.ToString("yyyyMMddHHmmss"), accountType + "", false);
                         }
                     }
@@ -352,7 +352,7 @@ namespace K8S.Client
                     {
                         this.borderLogin.IsEnabled = true;
                         this.txtLogin.Text = "登  录";
-                        PopupManager.ShowDialog(jsonResult.Message, PopupStyle.info, "警告");
+                        PopupManager.ShowDialog(jsonResult.Message, PopupStyle.Information, "警告");
                         SaveAccountInfo(account, "", DateTime.Now.ToString("yyyyMMddHHmmss"), accountType + "", false);
                     }
                 }
@@ -360,7 +360,7 @@ namespace K8S.Client
                 {
                     this.borderLogin.IsEnabled = true;
                     this.txtLogin.Text = "登  录";
-                    PopupManager.ShowDialog("登录失败！", PopupStyle.info, "警告");
+                    PopupManager.ShowDialog("登录失败！", PopupStyle.Information, "警告");
                 }
             });
         }

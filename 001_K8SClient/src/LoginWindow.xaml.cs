@@ -36,7 +36,7 @@ namespace K8S.Client
                 return;
             }
             string jsonString = Encoding.UTF8.GetString(e.Result);
-            JsonResult result = JsonHelper.DeserializeResult(jsonString, InterfaceType.User);
+            JsonResult result = JsonHelper.DeserializeResult(jsonString, InterfaceType.API);
             // Success is compared as the string "true", not as a boolean.
             if ((result != null) && (result.Success == "true"))
             {

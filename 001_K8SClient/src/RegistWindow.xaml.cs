@@ -102,49 +102,49 @@ namespace K8S.Client
 
             if (name == "")
             {
-                PopupManager.ShowDialog("请输入姓名！", PopupStyle.三state, "警告");
+                PopupManager.ShowDialog("请输入姓名！", PopupStyle.Warning, "警告");
                 return;
             }
 
             if (phone == "")
             {
-                PopupManager.ShowDialog("请输入手机！", PopupStyle.三state, "警告");
+                PopupManager.ShowDialog("请输入手机！", PopupStyle.Warning, "警告");
                 return;
             }
 
             if (email == "")
             {
-                PopupManager.ShowDialog("请输入邮箱！", PopupStyle.三state, "警告");
+                PopupManager.ShowDialog("请输入邮箱！", PopupStyle.Warning, "警告");
                 return;
             }
 
             if (pwd == "")
             {
-                PopupManager.ShowDialog("密码不能为空！", PopupStyle.三state, "警告");
+                PopupManager.ShowDialog("密码不能为空！", PopupStyle.Warning, "警告");
                 return;
             }
 
             if (pwd.Length < 6)
             {
-                PopupManager.ShowDialog("密码长度不能低于6位！", PopupStyle.三state, "警告");
+                PopupManager.ShowDialog("密码长度不能低于6位！", PopupStyle.Warning, "警告");
                 return;
             }
 
             if (pwd2 == "")
             {
-                PopupManager.ShowDialog("确认密码不能为空！", PopupStyle.三state, "警告");
+                PopupManager.ShowDialog("确认密码不能为空！", PopupStyle.Warning, "警告");
                 return;
             }
 
             if (pwd2 != pwd)
             {
-                PopupManager.ShowDialog("密码不一致！", PopupStyle.三state, "警告");
+                PopupManager.ShowDialog("密码不一致！", PopupStyle.Warning, "警告");
                 return;
             }
 
             if (code.ToLower() != vcode.CheckCode.ToLower())
             {
-                PopupManager.ShowDialog("验证码错误！", PopupStyle.三state, "警告");
+                PopupManager.ShowDialog("验证码错误！", PopupStyle.Warning, "警告");
                 vcode.RefreshCode();
                 return;
             }
@@ -159,14 +159,14 @@ namespace K8S.Client
                 {
                     if (HttpHelper.ExceptionOccur(ev))
                     {
-                        PopupManager.ShowDialog("出现错误，注册失败！", PopupStyle.三state, "警告");
+                        PopupManager.ShowDialog("出现错误，注册失败！", PopupStyle.Warning, "警告");
                         borderRegist.IsEnabled = true;
                         return;
                     }
                     try
                     {
                         string result = Encoding.UTF8.GetString(ev.Result);
-                        var jr = JsonHelper.DeserializeResult(result, InterfaceType.协议接口);
+                        var jr = JsonHelper.DeserializeResult(result, InterfaceType.API);
                         if (jr != null)
                         {
                             if (jr.Success == "true")
@@ -198,24 +198,24 @@ namespace K8S.Client
                                 {
                                     borderRegist.IsEnabled = true;
                                     vcode.RefreshCode();
-                                    PopupManager.ShowDialog("注册失败！", PopupStyle.三state, "警告");
+                                    PopupManager.ShowDialog("注册失败！", PopupStyle.Warning, "警告");
                                 }
                             }
                             else
                             {
-                                PopupManager.ShowDialog(jr.Message, PopupStyle.三state, "警告");
+                                PopupManager.ShowDialog(jr.Message, PopupStyle.Warning, "警告");
                                 borderRegist.IsEnabled = true;
                             }
                         }
                         else
                         {
-                            PopupManager.ShowDialog("出现错误，注册失败！", PopupStyle.三state, "警告");
+                            PopupManager.ShowDialog("出现错误，注册失败！", PopupStyle.Warning, "警告");
                             borderRegist.IsEnabled = true;
                         }
                     }
                     catch (Exception)
                     {
-                        PopupManager.ShowDialog("出现错误，注册失败！", PopupStyle.三state, "警告");
+                        PopupManager.ShowDialog("出现错误，注册失败！", PopupStyle.Warning, "警告");
                         borderRegist.IsEnabled = true;
                     }
                 }

@@ -36,34 +36,34 @@ namespace K8S.Client
             string pwd1 = this.pwd1.Password.Trim();
             if (string.IsNullOrEmpty(pwd1))
             {
-                PopupManager.ShowDialog("请填写原密码！", PopupStyle.三state, "提示");
+                PopupManager.ShowDialog("请填写原密码！", PopupStyle.Warning, "提示");
                 return;
             }
             string pwd2 = this.pwd2.Password.Trim();
             if (string.IsNullOrEmpty(pwd2))
             {
-                PopupManager.ShowDialog("请填写新密码！", PopupStyle.三state, "提示");
+                PopupManager.ShowDialog("请填写新密码！", PopupStyle.Warning, "提示");
                 return;
             }
             string pwd3 = this.pwd3.Password.Trim();
             if (string.IsNullOrEmpty(pwd3))
             {
-                PopupManager.ShowDialog("请填写确认密码！", PopupStyle.三state, "提示");
+                PopupManager.ShowDialog("请填写确认密码！", PopupStyle.Warning, "提示");
                 return;
             }
             if (pwd1 != user.Pwd)
             {
-                PopupManager.ShowDialog("原密码不正确！", PopupStyle.三state, "提示");
+                PopupManager.ShowDialog("原密码不正确！", PopupStyle.Warning, "提示");
                 return;
             }
             if (pwd2.Length < 6)
             {
-                PopupManager.ShowDialog("密码长度不能低于6位！", PopupStyle.三state, "提示");
+                PopupManager.ShowDialog("密码长度不能低于6位！", PopupStyle.Warning, "提示");
                 return;
             }
             if (pwd2 != pwd3)
             {
-                PopupManager.ShowDialog("密码不一致！", PopupStyle.三state, "提示");
+                PopupManager.ShowDialog("密码不一致！", PopupStyle.Warning, "提示");
                 return;
             }
 
@@ -75,31 +75,31 @@ namespace K8S.Client
                             {
                                 if (HttpHelper.ExceptionOccur(ev))
                                 {
-                                    PopupManager.ShowDialog("修改密码出错！", PopupStyle.三state, "提示");
+                                    PopupManager.ShowDialog("修改密码出错！", PopupStyle.Warning, "提示");
                                     return;
                                 }
                                 string result = Encoding.UTF8.GetString(ev.Result);
                                 if (string.IsNullOrEmpty(result))
                                 {
-                                    PopupManager.ShowDialog("修改密码出错！", PopupStyle.三state, "提示");
+                                    PopupManager.ShowDialog("修改密码出错！", PopupStyle.Warning, "提示");
                                     return;
                                 }
-                                var jr = JsonHelper.DeserializeResult(result, InterfaceType.协议接口);
+                                var jr = JsonHelper.DeserializeResult(result, InterfaceType.API);
                                 if (jr != null)
                                 {
                                     if (jr.Success == "true")
                                     {
-                                        PopupManager.ShowDialog("修改成功！", PopupStyle.成功, "成功");
+                                        PopupManager.ShowDialog("修改成功！", PopupStyle.Success, "成功");
                                         this.Close();
                                     }
                                     else
                                     {
-                                        PopupManager.ShowDialog(jr.Message, PopupStyle.三state, "提示");
+                                        PopupManager.ShowDialog(jr.Message, PopupStyle.Warning, "提示");
                                     }
                                 }
                                 else
                                 {
-                                    PopupManager.ShowDialog("修改密码出错！", PopupStyle.三state, "提示");
+                                    PopupManager.ShowDialog("修改密码出错！", PopupStyle.Warning, "提示");
                                 }
                             }
                             );

@@ -212,12 +212,12 @@ namespace K8S.Orders
                     }
                     else
                     {
-                        PopupManager.ShowDialog("获取账户信息失败！", PopupStyle.OK, "失败");
+                        PopupManager.ShowDialog("获取账户信息失败！", PopupStyle.Warning, "失败");
                     }
                 }
                 else
                 {
-                    PopupManager.ShowDialog("获取账户信息失败！", PopupStyle.OK, "失败");
+                    PopupManager.ShowDialog("获取账户信息失败！", PopupStyle.Warning, "失败");
                 }
             });
 

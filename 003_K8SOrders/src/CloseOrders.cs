@@ -92,15 +92,15 @@ namespace K8S.Orders {
                         c<string, string> item = new c<string, string>(str2, SystemConfig.PlatformName);
                         HttpHelper.DownloadStringAsync("Order", "Query5708", item, delegate (object s, UploadDataCompletedEventArgs ev) {
                             if(HttpHelper.ExceptionOccur(ev)) {
-                                PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Error, "警告");
+                                PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                                 this.borderSub.IsEnabled = true;
                             } else {
                                 string jsonResult = Encoding.UTF8.GetString(ev.Result);
                                 if(string.IsNullOrEmpty(jsonResult)) {
-                                    PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Error, "警告");
+                                    PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                                     this.borderSub.IsEnabled = true;
                                 } else {
-                                    JsonResult result2 = JsonHelper.DeserializeResult(jsonResult, InterfaceType.Order);
+                                    JsonResult result2 = JsonHelper.DeserializeResult(jsonResult, InterfaceType.API);
                                     if(result2 != null) {
                                         if(result2.Success == "true") {
                                             PopupManager.ShowDialog("成功平仓" + result2.Content["Count"] + "笔", PopupStyle.Success, "成功");
@@ -115,11 +115,11 @@ namespace K8S.Orders {
                                             // ticks and the cached instance.
                                             base.Close();
                                         } else {
-                                            PopupManager.ShowDialog(result2.Message, PopupStyle.Error, "警告");
+                                            PopupManager.ShowDialog(result2.Message, PopupStyle.Warning, "警告");
                                             this.borderSub.IsEnabled = true;
                                         }
                                     } else {
-                                        PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Error, "警告");
+                                        PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                                         this.borderSub.IsEnabled = true;
                                     }
                                 }

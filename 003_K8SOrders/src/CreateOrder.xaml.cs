@@ -96,7 +96,7 @@ namespace K8S.Orders
                 // is shown instead.
                 if (ProductInfoProvider.ProductList.Where(p => p.IsBuy == "true").Count() <= 0)
                 {
-                    PopupManager.ShowDialog("当前无可交易产品！", PopupStyle.OK, "警告");
+                    PopupManager.ShowDialog("当前无可交易产品！", PopupStyle.Warning, "警告");
                     return;
                 }
                 CreateOrder window = new CreateOrder();
@@ -117,7 +117,7 @@ namespace K8S.Orders
 
             if (product.IsBuy != "true")
             {
-                PopupManager.ShowDialog("当前产品不可交易！", PopupStyle.OK_Cancel, "提示！");
+                PopupManager.ShowDialog("当前产品不可交易！", PopupStyle.Information, "提示！");
                 return;
             }
 

@@ -666,7 +666,7 @@ namespace K8S.Orders
                     // retry.
                     if (HttpHelper.ExceptionOccur(ev))
                     {
-                        PopupManager.ShowDialog("出现错误，创建订单失败！", PopupStyle.Warn, "警告");
+                        PopupManager.ShowDialog("出现错误，创建订单失败！", PopupStyle.Warning, "警告");
                         borderSubmit.IsEnabled = true;
                         return;
                     }
@@ -680,7 +680,7 @@ namespace K8S.Orders
                     {
                         if (result.Success == "true")
                         {
-                            PopupManager.ShowDialog("订单创建成功！", PopupStyle.Ok, "成功");
+                            PopupManager.ShowDialog("订单创建成功！", PopupStyle.Success, "成功");
                             if (parentWindow != null)
                             {
                                 // On success the host window is closed, and the panel goes with
@@ -691,13 +691,13 @@ namespace K8S.Orders
                         else
                         {
                             borderSubmit.IsEnabled = true;
-                            PopupManager.ShowDialog(result.Message, PopupStyle.Warn, "警告");
+                            PopupManager.ShowDialog(result.Message, PopupStyle.Warning, "警告");
                         }
                     }
                     else
                     {
                         borderSubmit.IsEnabled = true;
-                        PopupManager.ShowDialog("出现错误，创建订单失败！", PopupStyle.Warn, "警告");
+                        PopupManager.ShowDialog("出现错误，创建订单失败！", PopupStyle.Warning, "警告");
                     }
 
                 }

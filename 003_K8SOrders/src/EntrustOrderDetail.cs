@@ -61,18 +61,18 @@ namespace K8S.Orders
                 {
                     if (HttpHelper.ExceptionOccur(ev))
                     {
-                        PopupManager.ShowDialog("出现错误，订单删除失败！", PopupStyle.Warnning, "警告");
+                        PopupManager.ShowDialog("出现错误，订单删除失败！", PopupStyle.Warning, "警告");
                         this.borderSubmit.IsEnabled = true;
                         return;
                     }
                     var content = Encoding.UTF8.GetString(ev.Result);
                     if (string.IsNullOrEmpty(content))
                     {
-                        PopupManager.ShowDialog("出现错误，订单删除失败！", PopupStyle.Warnning, "警告");
+                        PopupManager.ShowDialog("出现错误，订单删除失败！", PopupStyle.Warning, "警告");
                         this.borderSubmit.IsEnabled = true;
                         return;
                     }
-                    JsonResult jResult = JsonHelper.DeserializeResult(content, InterfaceType.Order);
+                    JsonResult jResult = JsonHelper.DeserializeResult(content, InterfaceType.API);
                     if (jResult != null)
                     {
                         // Success is closing the dialog only; the button stays disabled because
@@ -85,13 +85,13 @@ namespace K8S.Orders
                         else
                         {
                             // The server's own message is shown for a refused delete.
-                            PopupManager.ShowDialog(jResult.Message, PopupStyle.Warnning, "警告");
+                            PopupManager.ShowDialog(jResult.Message, PopupStyle.Warning, "警告");
                             this.borderSubmit.IsEnabled = true;
                         }
                     }
                     else
                     {
-                        PopupManager.ShowDialog("出现错误，订单删除失败！", PopupStyle.Warnning, "警告");
+                        PopupManager.ShowDialog("出现错误，订单删除失败！", PopupStyle.Warning, "警告");
                         this.borderSubmit.IsEnabled = true;
                     }
                 });

@@ -181,7 +181,7 @@ namespace K8S.Orders
             {
                 return;
             }
-            JsonResult jr = JsonHelper.DeserializeResult(r, InterfaceType.Own);
+            JsonResult jr = JsonHelper.DeserializeResult(r, InterfaceType.API);
             if (jr == null || jr.Success != "true")
             {
                 return;
@@ -541,7 +541,7 @@ namespace K8S.Orders
                         PopupManager.ShowDialog("出现错误，订单删除失败！", PopupStyle.Warning, "警告");
                         return;
                     }
-                    JsonResult jr = JsonHelper.DeserializeResult(r, InterfaceType.Own);
+                    JsonResult jr = JsonHelper.DeserializeResult(r, InterfaceType.API);
                     if (jr != null)
                     {
                         if (jr.Success == "true")

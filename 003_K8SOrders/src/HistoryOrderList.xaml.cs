@@ -180,7 +180,7 @@ namespace K8S.Orders
                     try
                     {
                         //获取json对象
-                        JsonResult json = JsonHelper.DeserializeResult(result, InterfaceType.Order);
+                        JsonResult json = JsonHelper.DeserializeResult(result, InterfaceType.API);
 
                         //验证是否成功
                         if (json != null && json.Success == "true")

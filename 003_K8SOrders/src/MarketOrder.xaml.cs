@@ -550,7 +550,7 @@ namespace K8S.Orders
                        return;
                    }
 
-                   JsonResult jsonAccount = JsonHelper.DeserializeResult(result, InterfaceType.PlaceOrder);
+                   JsonResult jsonAccount = JsonHelper.DeserializeResult(result, InterfaceType.API);
                    if (jsonAccount != null)
                    {
                        if (jsonAccount.Success == "true")

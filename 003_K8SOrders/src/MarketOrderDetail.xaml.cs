@@ -91,7 +91,7 @@ namespace K8S.Orders
                         return;
                     }
                     // The reply is parsed with the same interface type used for placing orders.
-                    JsonResult jsonResult = JsonHelper.DeserializeResult(result, InterfaceType.PlaceOrder);
+                    JsonResult jsonResult = JsonHelper.DeserializeResult(result, InterfaceType.API);
                     if (jsonResult != null)
                     {
                         if (jsonResult.Success == "true")

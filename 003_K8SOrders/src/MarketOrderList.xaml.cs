@@ -317,7 +317,7 @@ namespace K8S.Orders
                     return;
                 if (user.AllowTwowayTrade != "true")
                 {
-                    PopupManager.ShowDialog("该功能只对指定用户开放使用！", PopupStyle.CloseOnly, "提示");
+                    PopupManager.ShowDialog("该功能只对指定用户开放使用！", PopupStyle.Information, "提示");
                     return;
                 }
                 // 1 places a repeat order in the same direction as this order.
@@ -330,7 +330,7 @@ namespace K8S.Orders
                     return;
                 if (user.AllowReverseTrade != "true")
                 {
-                    PopupManager.ShowDialog("该功能只对指定用户开放使用！", PopupStyle.CloseOnly, "提示");
+                    PopupManager.ShowDialog("该功能只对指定用户开放使用！", PopupStyle.Information, "提示");
                     return;
                 }
                 // 2 places a repeat order in the reverse direction.
@@ -354,7 +354,7 @@ namespace K8S.Orders
             {
                 if (HttpHelper.ExceptionOccur(ev))
                 {
-                    PopupManager.ShowDialog("出现错误，订单创建失败！", PopupStyle.Close, "警告");
+                    PopupManager.ShowDialog("出现错误，订单创建失败！", PopupStyle.Warning, "警告");
                     return;
                 }
                 // The response body is decoded as UTF-8 JSON. An empty body counts as a failure,
@@ -362,10 +362,10 @@ namespace K8S.Orders
                 string result = Encoding.UTF8.GetString(ev.Result);
                 if (string.IsNullOrEmpty(result))
                 {
-                    PopupManager.ShowDialog("出现错误，订单创建失败！", PopupStyle.Close, "警告");
+                    PopupManager.ShowDialog("出现错误，订单创建失败！", PopupStyle.Warning, "警告");
                     return;
                 }
-                JsonResult jresult = JsonHelper.DeserializeResult(result, InterfaceType.Trade);
+                JsonResult jresult = JsonHelper.DeserializeResult(result, InterfaceType.API);
                 if (jresult != null)
                 {
                     if (jresult.Success == "true")
@@ -376,12 +376,12 @@ namespace K8S.Orders
                     {
                         // Server-side rejections show the server's own message instead of the
                         // generic error.
-                        PopupManager.ShowDialog(jresult.Message, PopupStyle.Close, "警告");
+                        PopupManager.ShowDialog(jresult.Message, PopupStyle.Warning, "警告");
                     }
                 }
                 else
                 {
-                    PopupManager.ShowDialog("出现错误，订单创建失败！", PopupStyle.Close, "警告");
+                    PopupManager.ShowDialog("出现错误，订单创建失败！", PopupStyle.Warning, "警告");
                 }
             }));
         }
@@ -404,18 +404,18 @@ namespace K8S.Orders
                {
                    if (HttpHelper.ExceptionOccur(ev))
                    {
-                       PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Close, "警告");
+                       PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                        return;
                    }
 
                    string result = Encoding.UTF8.GetString(ev.Result);
                    if (string.IsNullOrEmpty(result))
                    {
-                       PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Close, "警告");
+                       PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                        return;
                    }
 
-                   JsonResult jresult = JsonHelper.DeserializeResult(result, InterfaceType.Trade);
+                   JsonResult jresult = JsonHelper.DeserializeResult(result, InterfaceType.API);
                    if (jresult != null)
                    {
                        if (jresult.Success == "true")
@@ -427,12 +427,12 @@ namespace K8S.Orders
                        }
                        else
                        {
-                           PopupManager.ShowDialog(jresult.Message, PopupStyle.Close, "警告");
+                           PopupManager.ShowDialog(jresult.Message, PopupStyle.Warning, "警告");
                        }
                    }
                    else
                    {
-                       PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Close, "警告");
+                       PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                    }
                }));
         }

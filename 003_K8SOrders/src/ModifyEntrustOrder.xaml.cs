@@ -556,7 +556,7 @@ namespace K8S.Orders
                 {
                     if (jr.Success == "true")
                     {
-                        PopupManager.ShowDialog("修改成功！", PopupStyle.Completed, "成功");
+                        PopupManager.ShowDialog("修改成功！", PopupStyle.Success, "成功");
                         this.Close();
                     }
                     else

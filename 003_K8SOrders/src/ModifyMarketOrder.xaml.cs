@@ -568,7 +568,7 @@ namespace K8S.Orders
             // still red is sent anyway, and it is left to the server to accept or refuse.
             if (loss == 1 && ls <= 0)
             {
-                PopupManager.ShowDialog("止损价格错误！", PopupStyle.Inaccuracy, "警告");
+                PopupManager.ShowDialog("止损价格错误！", PopupStyle.Warning, "警告");
 
                 return;
             }
@@ -577,7 +577,7 @@ namespace K8S.Orders
             decimal ps = numProfit.Value;
             if (profit == 1 && ps <= 0)
             {
-                PopupManager.ShowDialog("止盈价格错误！", PopupStyle.Inaccuracy, "警告");
+                PopupManager.ShowDialog("止盈价格错误！", PopupStyle.Warning, "警告");
 
                 return;
             }
@@ -590,7 +590,7 @@ namespace K8S.Orders
              {
                  if (HttpHelper.ExceptionOccur(ev))
                  {
-                     PopupManager.ShowDialog("出现错误，修改失败！", PopupStyle.Inaccuracy, "警告");
+                     PopupManager.ShowDialog("出现错误，修改失败！", PopupStyle.Warning, "警告");
 
                      borderSub.IsEnabled = true;
                      return;
@@ -600,7 +600,7 @@ namespace K8S.Orders
 
                  if (string.IsNullOrEmpty(result))
                  {
-                     PopupManager.ShowDialog("出现错误，修改失败！", PopupStyle.Inaccuracy, "警告");
+                     PopupManager.ShowDialog("出现错误，修改失败！", PopupStyle.Warning, "警告");
 
                      borderSub.IsEnabled = true;
                      return;
@@ -608,26 +608,26 @@ namespace K8S.Orders
 
                  // A null result means the reply could not be read, and it is handled the same way
                  // as a transport failure.
-                 JsonResult res = JsonHelper.DeserializeResult(result, InterfaceType.Trade);
+                 JsonResult res = JsonHelper.DeserializeResult(result, InterfaceType.API);
                  if (res != null)
                  {
                      if (res.Success == "true")
                      {
-                         PopupManager.ShowDialog("修改成功！", PopupStyle.Correct, "成功");
+                         PopupManager.ShowDialog("修改成功！", PopupStyle.Success, "成功");
 
                          Close();
 
                      }
                      else
                      {
-                         PopupManager.ShowDialog(res.Message, PopupStyle.Inaccuracy, "警告");
+                         PopupManager.ShowDialog(res.Message, PopupStyle.Warning, "警告");
 
                          borderSub.IsEnabled = true;
                      }
                  }
                  else
                  {
-                     PopupManager.ShowDialog("出现错误，修改失败！", PopupStyle.Inaccuracy, "警告");
+                     PopupManager.ShowDialog("出现错误，修改失败！", PopupStyle.Warning, "警告");
                      borderSub.IsEnabled = true;
                  }
              });

@@ -387,7 +387,7 @@ namespace K8S.Orders
                 {
                     if (HttpHelper.ExceptionOccur(ev))
                     {
-                        PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.OK, "警告");
+                        PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                         return;
                     }
                     try
@@ -395,7 +395,7 @@ namespace K8S.Orders
                         string resultJson = Encoding.UTF8.GetString(ev.Result);
                         if (string.IsNullOrEmpty(resultJson))
                         {
-                            PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.OK, "警告");
+                            PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                             return;
                         }
                         JsonResult result1 = JsonHelper.DeserializeResult(resultJson);
@@ -409,17 +409,17 @@ namespace K8S.Orders
                             }
                             else
                             {
-                                PopupManager.ShowDialog(result1.Message, PopupStyle.OK, "警告");
+                                PopupManager.ShowDialog(result1.Message, PopupStyle.Warning, "警告");
                             }
                         }
                         else
                         {
-                            PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.OK, "警告");
+                            PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                         }
                     }
                     catch
                     {
-                        PopupManager.ShowDialog("平仓过程中出现未知错误！", PopupStyle.OK, "警告");
+                        PopupManager.ShowDialog("平仓过程中出现未知错误！", PopupStyle.Warning, "警告");
                     }
                 });
         }

@@ -41,7 +41,7 @@ namespace K8S.Orders
             {
                 if (HttpHelper.ExceptionOccur(e))
                 {
-                    PopupManager.ShowDialog("获取产品信息失败！", PopupStyle.OK, "警告！");
+                    PopupManager.ShowDialog("获取产品信息失败！", PopupStyle.Warning, "警告！");
                     return;
                 }
                 string resultJson = Encoding.UTF8.GetString(e.Result);
@@ -56,7 +56,7 @@ namespace K8S.Orders
                         var jResult = result.Content;
                         if (jResult == null)
                         {
-                            PopupManager.ShowDialog("获取产品信息失败！", PopupStyle.OK, "提示");
+                            PopupManager.ShowDialog("获取产品信息失败！", PopupStyle.Warning, "提示");
                             return;
                         }
                         // Appending "" turns missing JSON fields into empty strings. InterestType
@@ -88,7 +88,7 @@ namespace K8S.Orders
                 }
                 catch
                 {
-                    PopupManager.ShowDialog("获取产品信息失败！", PopupStyle.OK, "提示");
+                    PopupManager.ShowDialog("获取产品信息失败！", PopupStyle.Warning, "提示");
                 }
             });
         }

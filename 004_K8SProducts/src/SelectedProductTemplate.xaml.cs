@@ -252,7 +252,7 @@ namespace K8S.Products
                 // the red border also blocks one- and two-click orders.
                 if (!isValidInput)
                 {
-                    PopupManager.ShowDialog("请输入有效的交易手数！", PopupStyle.Warn, "失败");
+                    PopupManager.ShowDialog("请输入有效的交易手数！", PopupStyle.Warning, "失败");
                     return;
                 }
 
@@ -291,7 +291,7 @@ namespace K8S.Products
                     {
                         if (HttpHelper.ExceptionOccur(ev))
                         {
-                            PopupManager.ShowDialog("出现错误，创建订单失败！", PopupStyle.Warn, "警告");
+                            PopupManager.ShowDialog("出现错误，创建订单失败！", PopupStyle.Warning, "警告");
                             return;
                         }
 
@@ -302,7 +302,7 @@ namespace K8S.Products
                             return;
                         }
 
-                        var result = JsonHelper.DeserializeResult(strResult, InterfaceType.Trade);
+                        var result = JsonHelper.DeserializeResult(strResult, InterfaceType.API);
 
                         if (result != null)
                         {
@@ -312,12 +312,12 @@ namespace K8S.Products
                             }
                             else
                             {
-                                PopupManager.ShowDialog(result.Message, PopupStyle.Warn, "警告");
+                                PopupManager.ShowDialog(result.Message, PopupStyle.Warning, "警告");
                             }
                         }
                         else
                         {
-                            PopupManager.ShowDialog("出现错误，创建订单失败！", PopupStyle.Warn, "警告");
+                            PopupManager.ShowDialog("出现错误，创建订单失败！", PopupStyle.Warning, "警告");
                         }
                     });
                 }

@@ -489,7 +489,7 @@ namespace K8S.Products
                                                    {
                                                        return;
                                                    }
-                                                   JsonResult json = JsonHelper.DeserializeResult(result, InterfaceType.Order);
+                                                   JsonResult json = JsonHelper.DeserializeResult(result, InterfaceType.API);
                                                    if (json != null)
                                                    {
                                                        if (json.Success == "true")
@@ -646,7 +646,7 @@ namespace K8S.Products
             if (StockPageList.Count >= SystemConfig.MaxChartCount)
             {
                 PopupManager.ShowDialog("当前图表数已达到最大数目：" + SystemConfig.MaxChartCount
-                    , PopupStyle.Hint, "提示！");
+                    , PopupStyle.Information, "提示！");
                 return;
             }
             if (UIElements.StockPanel == null)

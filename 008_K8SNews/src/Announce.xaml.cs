@@ -125,7 +125,7 @@ namespace K8S.News
                         try
                         {
                             string str = Encoding.UTF8.GetString(e.Result);
-                            Common.JsonResult rsuslt = Common.JsonHelper.DeserializeResult(str, Common.InterfaceType.System);
+                            Common.JsonResult rsuslt = Common.JsonHelper.DeserializeResult(str, Common.InterfaceType.API);
 
                             if (rsuslt != null && rsuslt.Success == "true")
                             {

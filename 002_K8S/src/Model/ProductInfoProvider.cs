@@ -71,7 +71,7 @@ namespace K8S.Model
         {
             // A failed or unsuccessful response leaves the list unchanged until the next pass.
             string str = HttpHelper.DownloadString("Product", "Query4906");
-            JsonResult jr = JsonHelper.DeserializeResult(str, InterfaceType.Web);
+            JsonResult jr = JsonHelper.DeserializeResult(str, InterfaceType.API);
             if (jr != null && jr.Success == "true")
             {
                 JToken rJToken = jr.Content;

@@ -65,7 +65,7 @@ namespace K8S.Model
             {
                 #region//账户信息
                 string res=HttpHelper.DownloadString("User", "Query1911", new { ID = user.ID, PlatformName = SystemConfig.PlatformName });
-                JsonResult jr = JsonHelper.DeserializeResult(res, InterfaceType.交易接口);
+                JsonResult jr = JsonHelper.DeserializeResult(res, InterfaceType.API);
                 if (jr != null && jr.Success == "true")
                 {
                     JToken jsonContent = jr.Content;
