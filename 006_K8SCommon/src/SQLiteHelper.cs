@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.SQLite;
+using System.IO;
 
 namespace K8S.Common
 {
     public class SQLiteHelper
     {
-        static readonly string connStr;
+        /// <summary>
+        /// The client's database, K8S.db next to the exe.
+        /// </summary>
+        static readonly string connStr = "Data Source=" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "K8S.db");
         /// <summary>
         /// Returns null on failure, so callers' using blocks hit a null reference that their catch
         /// turns into the error value.
@@ -30,7 +35,7 @@ namespace K8S.Common
         /// <param name="commandText">SQL命令字符串</param>
         /// <param name="paras">参数字符</param>
         /// <returns>执行结果</returns>
-        public static int ExecuteNonQuery(string commandText, SQLiteParameter[] paras)
+        public static int ExecuteNonQuery(string commandText, params SQLiteParameter[] paras)
         {
             try
             {
@@ -59,7 +64,7 @@ namespace K8S.Common
         /// <param name="commandText">带有事务的SQL语句</param>
         /// <param name="paras">参数字符</param>
         /// <returns>受影响行数，异常返回值为0</returns>
-        public static int ExecuteTransactNonQuery(string commandText, SQLiteParameter[] paras)
+        public static int ExecuteTransactNonQuery(string commandText, params SQLiteParameter[] paras)
         {
             int returnValue = 0;
             SQLiteTransaction transaction = null;
@@ -102,7 +107,7 @@ namespace K8S.Common
         /// <param name="commandText">SQL命令字符串</param>
         /// <param name="paras">参数字符</param>
         /// <returns>返回的是查询结果的第一行第一列的值</returns>
-        public static object ExecuteScalar(string commandText, SQLiteParameter[] paras)
+        public static object ExecuteScalar(string commandText, params SQLiteParameter[] paras)
         {
             try
             {
@@ -125,5 +130,34 @@ namespace K8S.Common
             }
         }
 
+        /// <summary>
+        /// 执行查询命令(异常返回Null)
+        /// </summary>
+        /// <param name="commandText">SQL命令字符串</param>
+        /// <param name="paras">参数字符</param>
+        /// <returns>查询结果表</returns>
+        public static DataTable GetTable(string commandText, params SQLiteParameter[] paras)
+        {
+            try
+            {
+                using (SQLiteConnection conn = OpenConection())
+                {
+                    SQLiteCommand cmd = conn.CreateCommand();
+                    cmd.CommandText = commandText;
+                    if (paras != null && paras.Length > 0)
+                    {
+                        cmd.Parameters.AddRange(paras);
+                    }
+                    DataTable table = new DataTable();
+                    table.Load(cmd.ExecuteReader());
+                    conn.Close();
+                    return table;
+                }
+            }
+            catch
+            {
+                return null;
+            }
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 
 namespace K8S.Common
@@ -8,7 +9,7 @@ namespace K8S.Common
   internal class WebClientEx:WebClient
   {
     /// <summary>
-    /// Only stored here; nothing shown applies it to requests.
+    /// Applied to every request this client makes.
     /// </summary>
     private int timeOut = 15000;
     public int TimeOut
@@ -23,6 +24,13 @@ namespace K8S.Common
     {
       get { return contentLength; }
       set { contentLength = value; }
+    }
+
+    protected override WebRequest GetWebRequest(Uri address)
+    {
+      WebRequest request = base.GetWebRequest(address);
+      request.Timeout = timeOut;
+      return request;
     }
 
   }
