@@ -2,15 +2,84 @@ namespace K8S.Controls
 {
   using System.Windows.Controls;
 
+  public delegate void PageIndexChangedHandler(PageParameters pageParameters);
+
+  public class PageParameters
+  {
+    public int PageIndex { get; set; }
+    public int PageSize { get; set; }
+  }
+
   /// <summary>
   /// Logique d'interaction pour Pager.xaml
   /// </summary>
   public partial class Pager : UserControl
   {
+    private int pageIndex = 1;
+    private int pageCount;
+    // True while the ComboBoxes are filled from code, so their SelectionChanged does not page.
+    private bool filling;
+
+    public event PageIndexChangedHandler PageIndexChanged;
+
+    public int PageSize { get; } = 20;
+
+    /// <summary>
+    /// 1-based; setting it shows the page in runCurrent and raises PageIndexChanged.
+    /// </summary>
+    public int PageIndex
+    {
+      get { return pageIndex; }
+      set
+      {
+        pageIndex = value;
+        Fill();
+        if (PageIndexChanged != null)
+        {
+          PageIndexChanged(new PageParameters { PageIndex = pageIndex, PageSize = PageSize });
+        }
+      }
+    }
+
+    public int PageCount
+    {
+      get { return pageCount; }
+      set
+      {
+        pageCount = value;
+        Fill();
+      }
+    }
+
     public Pager()
     {
       // Loads Pager.xaml; the runCurrent and runTotal fields stay null until this runs.
       this.InitializeComponent();
+    }
+
+    // runCurrent lists every page and selects the current one; runTotal only shows the count.
+    private void Fill()
+    {
+      filling = true;
+      runCurrent.Items.Clear();
+      for (int i = 1; i <= pageCount; i++)
+      {
+        runCurrent.Items.Add(i);
+      }
+      runCurrent.SelectedItem = pageIndex;
+      runTotal.Items.Clear();
+      runTotal.Items.Add(pageCount);
+      runTotal.SelectedIndex = 0;
+      filling = false;
+    }
+
+    private void runCurrent_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+      if (filling || runCurrent.SelectedItem == null || (int)runCurrent.SelectedItem == pageIndex)
+      {
+        return;
+      }
+      PageIndex = (int)runCurrent.SelectedItem;
     }
   }
 }
