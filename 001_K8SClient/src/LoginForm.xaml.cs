@@ -286,6 +286,7 @@ namespace K8S.Client
                                 {
                                     user.EnableAnalysis = systemPar["Market_Open"] + "" == "1" ? "true" : "false";
                                     user.EnableVideo = systemPar["Finance_Open"] + "" == "1" ? "true" : "false";
+                                    user.FinanceUrl = systemPar["Finance_Url"] + "";
                                     user.EnableNews = systemPar["News_Open"] + "" == "1" ? "true" : "false";
                                     user.EnableQQ = systemPar["QQ_Open"] + "" == "1" ? "true" : "false";
                                     user.QQType = systemPar["QQ_Type"] + "";

@@ -71,6 +71,7 @@ namespace K8S.Model.DataModel
         private string enableWeb = "false";
         private string website = "";
         private string cashUrl = "";
+        private string financeUrl = "";
         private string enableReport = "false";
         private string shortName = "";
 
@@ -134,6 +135,7 @@ namespace K8S.Model.DataModel
         public string EnableWeb { get { return enableWeb; } set { enableWeb = value; OnPropertyChanged("EnableWeb"); } }
         public string WebSite { get { return website; } set { website = value; OnPropertyChanged("WebSite"); } }
         public string CashUrl { get { return cashUrl; } set { cashUrl = value; OnPropertyChanged("CashUrl"); } }
+        public string FinanceUrl { get { return financeUrl; } set { financeUrl = value; OnPropertyChanged("FinanceUrl"); } }
         public string EnableReport { get { return enableReport; } set { enableReport = value; OnPropertyChanged("EnableReport"); } }
         public string ShortName { get { return shortName; } set { shortName = value; OnPropertyChanged("ShortName"); } }
             public event PropertyChangedEventHandler PropertyChanged;
