@@ -76,7 +76,7 @@ namespace K8S.News
                     // The dialog gets the whole current list as well as the chosen entry, so it
                     // can move between entries; ItemsSource is always assigned a List<DataItem>,
                     // so the cast holds.
-                    DetailWindow win = new DetailWindow(NewsType.ResearchReport, this.announceList.ItemsSource as List<DataItem>, model);
+                    DetailWindow win = new DetailWindow(NewsType.Analysis, this.announceList.ItemsSource as List<DataItem>, model);
                     win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     // Owning the dialog with the main window makes CenterOwner center it on that
                     // window and keeps it in front while it is modal.
@@ -102,7 +102,7 @@ namespace K8S.News
         private void LoadData()
         {
             //内存中无数据，请求数据
-            if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.ResearchReport.ToString()) || NewsInfoProvider.NewsList[NewsType.ResearchReport.ToString()].Count == 0)
+            if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.Analysis.ToString()) || NewsInfoProvider.NewsList[NewsType.Analysis.ToString()].Count == 0)
             {
                 // Both a missing key and an empty cached list count as no data, so a page that
                 // last got zero entries asks the server again.
@@ -111,7 +111,7 @@ namespace K8S.News
             }
 
             //直接使用内存中数据 
-            this.announceList.ItemsSource = NewsInfoProvider.NewsList[NewsType.ResearchReport.ToString()];
+            this.announceList.ItemsSource = NewsInfoProvider.NewsList[NewsType.Analysis.ToString()];
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace K8S.News
         {
             // Col = 20 caps the entries per request; Type picks the analysis category and also
             // serves as the cache key.
-            Common.HttpHelper.DownloadStringAsync("System", "Query9606", new {Col = 20, ManagerID = UserInfoProvider.User.ID, Type = NewsType.ResearchReport.ToString(), Platform = SystemConfig.PlatformName },
+            Common.HttpHelper.DownloadStringAsync("System", "Query9606", new {Col = 20, ManagerID = UserInfoProvider.User.ID, Type = NewsType.Analysis.ToString(), Platform = SystemConfig.PlatformName },
                     (object sender, UploadDataCompletedEventArgs e) =>
                     {
                         // On a transport failure the old list stays shown and the cache is left as
@@ -175,13 +175,13 @@ namespace K8S.News
 
                                     // The first load adds the key; later refreshes replace the
                                     // list, and a page built afterwards shows the new list.
-                                    if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.ResearchReport.ToString()))
+                                    if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.Analysis.ToString()))
                                     {
-                                        NewsInfoProvider.NewsList.Add(NewsType.ResearchReport.ToString(), list);
+                                        NewsInfoProvider.NewsList.Add(NewsType.Analysis.ToString(), list);
                                     }
                                     else
                                     {
-                                        NewsInfoProvider.NewsList[NewsType.ResearchReport.ToString()] = list;
+                                        NewsInfoProvider.NewsList[NewsType.Analysis.ToString()] = list;
                                     }
 
                                     //插入到列表中 

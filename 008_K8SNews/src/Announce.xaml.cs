@@ -71,7 +71,7 @@ namespace K8S.News
                 {
                     // The dialog gets the entire current list and the chosen announcement, so it
                     // can move between entries.
-                    DetailWindow win = new DetailWindow(NewsType.SystemAnnouce, this.announceList.ItemsSource as List<DataItem> , model);
+                    DetailWindow win = new DetailWindow(NewsType.Announce, this.announceList.ItemsSource as List<DataItem> , model);
                     win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     win.Owner = Application.Current.MainWindow;
                     win.ShowDialog();
@@ -95,7 +95,7 @@ namespace K8S.News
         private void LoadData()
         {
             //内存中无数据，请求数据
-            if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.SystemAnnouce.ToString()) || NewsInfoProvider.NewsList[NewsType.SystemAnnouce.ToString()].Count == 0)
+            if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.Announce.ToString()) || NewsInfoProvider.NewsList[NewsType.Announce.ToString()].Count == 0)
             {
                 // Fetches when the cache has no entry for this type or holds an empty list.
                 RefreshData();
@@ -103,7 +103,7 @@ namespace K8S.News
             }
 
             //直接使用内存中数据 
-            this.announceList.ItemsSource = NewsInfoProvider.NewsList[NewsType.SystemAnnouce.ToString()];
+            this.announceList.ItemsSource = NewsInfoProvider.NewsList[NewsType.Announce.ToString()];
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace K8S.News
         {
             // Type selects the announcements and is also the cache key; Col = 20 caps the entries
             // per request.
-            Common.HttpHelper.DownloadStringAsync("System", "Query9606", new { Col = 20, ManagerID = UserInfoProvider.User.ID, Type = NewsType.SystemAnnouce.ToString(), Platform = SystemConfig.PlatformName },
+            Common.HttpHelper.DownloadStringAsync("System", "Query9606", new { Col = 20, ManagerID = UserInfoProvider.User.ID, Type = NewsType.Announce.ToString(), Platform = SystemConfig.PlatformName },
                     (object sender, UploadDataCompletedEventArgs e) =>
                     {
                         // On a failed request the old data stays in place.
@@ -161,13 +161,13 @@ namespace K8S.News
 
                                     // The first load adds the key; later refreshes replace the
                                     // stored list.
-                                    if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.SystemAnnouce.ToString()))
+                                    if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.Announce.ToString()))
                                     {
-                                        NewsInfoProvider.NewsList.Add(NewsType.SystemAnnouce.ToString(), list);
+                                        NewsInfoProvider.NewsList.Add(NewsType.Announce.ToString(), list);
                                     }
                                     else
                                     {
-                                        NewsInfoProvider.NewsList[NewsType.SystemAnnouce.ToString()] = list;
+                                        NewsInfoProvider.NewsList[NewsType.Announce.ToString()] = list;
                                     }
                                     //插入到列表中 
                                     this.announceList.ItemsSource = list;

@@ -71,7 +71,7 @@ namespace K8S.News
                 {
                     // The full list goes to the dialog together with the chosen mail so it can
                     // move between entries.
-                    DetailWindow win = new DetailWindow(NewsType.SystemMail, this.emailList.ItemsSource as List<DataItem>, model);
+                    DetailWindow win = new DetailWindow(NewsType.Email, this.emailList.ItemsSource as List<DataItem>, model);
                     win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     win.Owner = Application.Current.MainWindow;
                     win.ShowDialog();
@@ -95,7 +95,7 @@ namespace K8S.News
         private void LoadData()
         {
             //内存中无数据，请求数据
-            if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.SystemMail.ToString()) || NewsInfoProvider.NewsList[NewsType.SystemMail.ToString()].Count == 0)
+            if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.Email.ToString()) || NewsInfoProvider.NewsList[NewsType.Email.ToString()].Count == 0)
             {
                 // A missing key and an empty cached list both trigger a fetch from the server.
                 RefreshData();
@@ -103,7 +103,7 @@ namespace K8S.News
             }
 
             //直接使用内存中数据 
-            this.emailList.ItemsSource = NewsInfoProvider.NewsList[NewsType.SystemMail.ToString()];
+            this.emailList.ItemsSource = NewsInfoProvider.NewsList[NewsType.Email.ToString()];
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace K8S.News
         private void RefreshData()
         {
             // Same query as the other pages; only Type differs, and it is also the cache key.
-            Common.HttpHelper.DownloadStringAsync("System", "Query9606", new { Col = 20, ManagerID = UserInfoProvider.User.ID, Type = NewsType.SystemMail.ToString(), Platform = SystemConfig.PlatformName },
+            Common.HttpHelper.DownloadStringAsync("System", "Query9606", new { Col = 20, ManagerID = UserInfoProvider.User.ID, Type = NewsType.Email.ToString(), Platform = SystemConfig.PlatformName },
                     (object sender, UploadDataCompletedEventArgs e) =>
                     {
                         // On a request failure the shown list and the cache stay unchanged.
@@ -159,13 +159,13 @@ namespace K8S.News
 
                                     // Adds the key on the first load and replaces the list on
                                     // refresh.
-                                    if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.SystemMail.ToString()))
+                                    if (!NewsInfoProvider.NewsList.ContainsKey(NewsType.Email.ToString()))
                                     {
-                                        NewsInfoProvider.NewsList.Add(NewsType.SystemMail.ToString(), list);
+                                        NewsInfoProvider.NewsList.Add(NewsType.Email.ToString(), list);
                                     }
                                     else
                                     {
-                                        NewsInfoProvider.NewsList[NewsType.SystemMail.ToString()] = list;
+                                        NewsInfoProvider.NewsList[NewsType.Email.ToString()] = list;
                                     }
 
                                     //插入到列表中 
