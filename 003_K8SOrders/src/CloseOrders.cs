@@ -89,7 +89,7 @@ namespace K8S.Orders {
                         // Every failure path below turns it back on, and success closes the
                         // window.
                         this.borderSub.IsEnabled = false;
-                        c<string, string> item = new c<string, string>(str2, SystemConfig.PlatformName);
+                        var item = new { orders = str2, platformName = SystemConfig.PlatformName };
                         HttpHelper.DownloadStringAsync("Order", "Query5708", item, delegate (object s, UploadDataCompletedEventArgs ev) {
                             if(HttpHelper.ExceptionOccur(ev)) {
                                 PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");

@@ -1,11 +1,8 @@
 using K8S.Base;
 using K8S.Common;
-using K8S.Common.Debug;
-using K8S.Common.Utils;
 using K8S.Controls;
 using K8S.Model;
 using K8S.Model.DataModel;
-using K8S.Model.Reponse;
 using System;
 using System.Linq;
 using System.Windows;

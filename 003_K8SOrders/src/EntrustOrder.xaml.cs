@@ -78,7 +78,7 @@ namespace K8S.Orders
             }
             else if (UserInfoProvider.User.EntrustDeadLine == "2")
             {
-                txtTime.Text = "当日有效";
+                txtTime.Text = "当周有效";
             }
             else
             {
@@ -227,10 +227,10 @@ namespace K8S.Orders
                             // For example, -3 × 100 × 2 gives -600.
                             txtLoss.Text = (Converter.ToFloat(numLoss.ContentText) * Converter.ToFloat(product.ContractNumber) * Converter.ToFloat(numOrderCount.ContentText)).ToString();
                         }
-                        else
-                        {
-                            txtLoss.Text = "";
-                        }
+                    }
+                    else
+                    {
+                        txtLoss.Text = "";
                     }
 
                 }
@@ -328,10 +328,10 @@ namespace K8S.Orders
                         {
                             txtLoss.Text = (Converter.ToFloat(numLoss.ContentText) * Converter.ToFloat(product.ContractNumber) * Converter.ToFloat(numOrderCount.ContentText)).ToString();
                         }
-                        else
-                        {
-                            txtLoss.Text = "";
-                        }
+                    }
+                    else
+                    {
+                        txtLoss.Text = "";
                     }
 
                 }

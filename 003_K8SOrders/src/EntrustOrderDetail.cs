@@ -57,7 +57,7 @@ namespace K8S.Orders
                 this.borderSubmit.IsEnabled = false;
                 // The callback touches borderSubmit and Close directly, so it relies on running on
                 // the UI thread.
-                HttpHelper.DownloadStringAsync("Order", "Query5904", new { id = order.OrderID }, (s, ev) =>
+                HttpHelper.DownloadStringAsync("Order", "Query5904", new { DelID = order.OrderID, Platform = SystemConfig.PlatformName }, (s, ev) =>
                 {
                     if (HttpHelper.ExceptionOccur(ev))
                     {

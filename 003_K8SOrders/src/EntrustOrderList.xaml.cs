@@ -240,9 +240,6 @@ namespace K8S.Orders
                                 order.OpenPrice = item["DeputePrice"] + "";
                                 order.Deal = item["DealName"] + "";
                                 order.OrderCount = item["OrderCount"] + "";
-                                // Existing rows read the type from "DeputeName" while new rows use
-                                // "OrderTypeName", so a row's type text can change after its first
-                                // refresh.
                                 order.EntrustType = item["DeputeName"] + "";
                                 order.Buy = product.Buy;
                                 order.Sell = product.Sell;
@@ -323,7 +320,7 @@ namespace K8S.Orders
                         order.LossPrice = order.IsLoss == "true" ? (item["LossPrice"] + "") : "--";
                         order.ProfitPrice = order.IsProfit == "true" ? (item["ProfitPrice"] + "") : "--";
                         order.OrderCount = item["OrderCount"] + "";
-                        order.EntrustType = item["OrderTypeName"] + "";
+                        order.EntrustType = item["DeputeName"] + "";
 
                         order.Buy = product.Buy;
                         order.Fixedly = product.Fixedly;

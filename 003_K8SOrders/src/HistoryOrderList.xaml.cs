@@ -13,7 +13,7 @@ using K8S.Common;
 using K8S.Controls;
 using K8S.Model;
 using K8S.Model.DataModel;
-using K8S.Model.UIElements;
+using static K8S.Model.UIElements;
 
 namespace K8S.Orders
 {

@@ -235,10 +235,10 @@ namespace K8S.Orders
                             // in float. For example, -2 × 100 × 3 gives -600.
                             txtLoss.Text = (Converter.ToFloat(numLoss.ContentText) * Converter.ToFloat(product.ContractNumber) * Converter.ToFloat(numOrderCount.ContentText)).ToString();
                         }
-                        else
-                        {
-                            txtLoss.Text = "";
-                        }
+                    }
+                    else
+                    {
+                        txtLoss.Text = "";
                     }
                 }
             }
@@ -340,10 +340,10 @@ namespace K8S.Orders
                         {
                             txtLoss.Text = (Converter.ToFloat(numLoss.ContentText) * Converter.ToFloat(product.ContractNumber) * Converter.ToFloat(numOrderCount.ContentText)).ToString();
                         }
-                        else
-                        {
-                            txtLoss.Text = "";
-                        }
+                    }
+                    else
+                    {
+                        txtLoss.Text = "";
                     }
                 }
             }

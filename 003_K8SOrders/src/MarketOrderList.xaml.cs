@@ -395,11 +395,11 @@ namespace K8S.Orders
             // the quote the user saw when clicking.
             HttpHelper.DownloadStringAsync("Order", "Query5705", new
             {
-                Price = order.NowPrice,
-                ReceiveTime = order.LastReceiveTime.ToString("yyyy-MM-dd HH:mm:ss"),
-                ID = order.OrderID,
-                OrderType = 1,
-                MarketType = SystemConfig.PlatformName
+                curPrice = order.NowPrice,
+                queryTime = order.LastReceiveTime.ToString("yyyy-MM-dd HH:mm:ss"),
+                ticketNumber = order.OrderID,
+                closeType = 1,
+                platform = SystemConfig.PlatformName
             }, new UploadDataCompletedEventHandler((s, ev) =>
                {
                    if (HttpHelper.ExceptionOccur(ev))
