@@ -193,6 +193,7 @@ namespace K8S.Client
 		{
 			if (SystemConfig.Layout == 1)
 			{
+				this.rowBottom.Height = new GridLength(240);
 				this.columnLeft.Width = new GridLength(340);
 				blockLayout.ToolTip = "分析图表交易模式";
 				dmNews.Visibility = Visibility.Visible;

@@ -99,7 +99,7 @@ namespace K8S.Client
             }
 
             System.Threading.Thread.Sleep(200);
-            SoundHelper.PlaySound(SoundType.登录进入);
+            SoundHelper.PlaySound(SoundType.Connect);
             loadComplete = true;
             worker.CancelAsync();
         }
@@ -144,8 +144,8 @@ namespace K8S.Client
                 if (tb != null && tb.Rows.Count > 0)
                 {
                     DataRow row = tb.Rows[0];
-                    int clickCount = Converter.ToInt(row["ClickCount"], 0);
-                    SystemLock.TimeOut = clickCount < 60000 ? -1 : clickCount;
+                    SystemLock.TimeOut = Converter.ToInt(row["SleepInterval"], -1);
+                    SystemConfig.ClickCount = Converter.ToInt(row["ClickCount"], 2);
                     SystemConfig.EnableVoice = row["EnableVoice"] + "" == "1" ? true : false;
                     SystemConfig.Layout = Converter.ToInt(row["Layout"],0);
                     SystemConfig.Skin = row["Skin"] + "";
