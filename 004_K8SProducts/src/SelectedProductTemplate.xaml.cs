@@ -240,7 +240,7 @@ namespace K8S.Products
             // path.
             if (user.AllowFlashTrade != "true" || SystemConfig.ClickCount == 0)
             {
-                new CreateOrder(product, OrderType.Static)
+                new CreateOrder(product, OrderType.Market)
                 {
                     Owner = Application.Current.MainWindow,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner
@@ -276,17 +276,17 @@ namespace K8S.Products
 
                     HttpHelper.DownloadStringAsync("Order", "Query5712", new
                     {
-                        UserID = UserInfoProvider.User.ID,
-                        Symbol = product.ProductId,
-                        OrderType = direction,
-                        Volume = vol,
-                        OrderPrice = orderPrice,
-                        CrazyType = 0,
-                        OrderExpireTime = 0,
-                        OrderSource = 2,
-                        Ordertype2 = 2,
-                        LastRecvTime = lastTime,
-                        Platform = SystemConfig.PlatformName
+                        ID = UserInfoProvider.User.ID,
+                        ProductsId = product.ProductId,
+                        isBuyerClick = direction,
+                        count = vol,
+                        forecastPrice = orderPrice,
+                        relStopProfitPrice = 0,
+                        relStopLossPrice = 0,
+                        stopProfit = 2,
+                        stopLoss = 2,
+                        queryTime = lastTime,
+                        platform = SystemConfig.PlatformName
                     }, (s, ev) =>
                     {
                         if (HttpHelper.ExceptionOccur(ev))

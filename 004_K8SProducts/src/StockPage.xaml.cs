@@ -226,6 +226,7 @@ namespace K8S.Products
             tStock1.ShowCursor = SystemConfig.DefaultChartPreference.ShowCursor;
             tStock1.ShowGridLines = SystemConfig.DefaultChartPreference.ShowGridLines;
             tStock1.ShowPriceLine = SystemConfig.DefaultChartPreference.ShowPriceLine;
+            tStock1.PriceLineColor = SystemConfig.DefaultChartPreference.PriceLineColor;
             tStock1.BackColor = SystemConfig.DefaultChartPreference.Background;
             tStock1.GridLineColor = SystemConfig.DefaultChartPreference.GridLineColor;
             tStock1.XisColor = SystemConfig.DefaultChartPreference.XisColor;
@@ -461,17 +462,17 @@ namespace K8S.Products
                 HttpHelper.DownloadStringAsync("Order", "Query5712",
                                                new
                                                {
-                                                   UserId = UserInfoProvider.User.ID,
-                                                   ProductId = currentProduct.ProductId,
-                                                   Direction = data,
-                                                   Volume = volume,
-                                                   Price = price,
-                                                   StopLoss = 0,
-                                                   TakeProfit = 0,
-                                                   OrderType = 2,
-                                                   Source = 2,
-                                                   Time = time,
-                                                   PlatformName = SystemConfig.PlatformName
+                                                   ID = UserInfoProvider.User.ID,
+                                                   ProductsId = currentProduct.ProductId,
+                                                   isBuyerClick = data,
+                                                   count = volume,
+                                                   forecastPrice = price,
+                                                   relStopLossPrice = 0,
+                                                   relStopProfitPrice = 0,
+                                                   stopProfit = 2,
+                                                   stopLoss = 2,
+                                                   queryTime = time,
+                                                   platform = SystemConfig.PlatformName
                                                },
                                                (s, ev) =>
                                                {
@@ -643,12 +644,6 @@ namespace K8S.Products
         /// <param name="product">产品信息</param>
         public static void AddStock(K8S.Model.DataModel.ProductInfo product)
         {
-            if (StockPageList.Count >= SystemConfig.MaxChartCount)
-            {
-                PopupManager.ShowDialog("当前图表数已达到最大数目：" + SystemConfig.MaxChartCount
-                    , PopupStyle.Information, "提示！");
-                return;
-            }
             if (UIElements.StockPanel == null)
             {
                 return;
@@ -662,6 +657,12 @@ namespace K8S.Products
                     item.IsSelected = true;
                     return;
                 }
+            }
+            if (StockPageList.Count >= SystemConfig.MaxChartCount)
+            {
+                PopupManager.ShowDialog("当前图表数已达到最大数目：" + SystemConfig.MaxChartCount
+                    , PopupStyle.Information, "提示！");
+                return;
             }
             StockPage page = new StockPage(product);
             UIElements.StockPanel.Children.Add(page);
@@ -840,17 +841,17 @@ namespace K8S.Products
             if (type == "SelfDef")
             {
                 System.Windows.Forms.ColorDialog dialog = new System.Windows.Forms.ColorDialog();
-                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 {
-                    color = dialog.Color;
+                    return;
                 }
+                color = dialog.Color;
             }
             else
             {
                 SolidColorBrush sb = block.Background as SolidColorBrush;
                 Color mce = sb.Color;
-                // The alpha channel is dropped, so the chart colour is always opaque. If the
-                // custom dialog is cancelled, black is used.
+                // The alpha channel is dropped, so the chart colour is always opaque.
                 color = System.Drawing.Color.FromArgb(mce.R, sb.Color.G, sb.Color.B);
             }
             if (propertyName == "background")
