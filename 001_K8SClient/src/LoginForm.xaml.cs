@@ -321,6 +321,7 @@ namespace K8S.Client
                                         UserInfoProvider.Start();
                                         ProductInfoProvider.Start();
                                         KLineDataProvider.Start();
+                                        Common.SocketBase.Receiver.ReceiverManager.ServerDisconnected += connected => SystemConfig.DataServerConnected = connected;
                                         HeartBeat.Start();
                                         this.DialogResult = true;
                                     }
