@@ -81,9 +81,6 @@ namespace K8S.Model
                                 System.Windows.Application.Current.Shutdown();
                             }));
                         }
-                        // Reset right after the shutdown request, so the flag stays true only
-                        // while Invoke runs.
-                        SystemConfig.ForceToExit = false;
                         User.AccountMoney = jsonContent["AccountMoney"] + "";
                         User.AccountNet = jsonContent["AccountNet"] + "";
                         // The server sends flags as "1"; every other value, missing included,
