@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using K8S.Common;
 using Xunit;
@@ -13,19 +11,10 @@ namespace K8S.Tests
     [Collection("HttpHelper")]
     public class HttpHelperOfflineTests
     {
-        public static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void WithNoServerListeningCallsFailQuietlyAndDisconnectIsRaised()
         {
-            HttpHelper.ServerList = new List<ServerInfo> { new ServerInfo { IP = "127.0.0.1", Port = FreePort(), Name = "none" } };
+            HttpHelper.ServerList = new List<ServerInfo> { new ServerInfo { IP = "127.0.0.1", Port = LiveServer.FreePort(), Name = "none" } };
             HttpHelper.SetUrl();
             int disconnects = 0;
             RemoteServerConnectChangedHandler onDisconnect = () => disconnects++;

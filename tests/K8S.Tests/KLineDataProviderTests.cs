@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using K8S.Common.SocketBase.Receiver;
 using K8S.Model;
 using K8S.Model.DataModel;
@@ -17,34 +15,16 @@ namespace K8S.Tests
     /// </summary>
     public sealed class KLineServer : IDisposable
     {
-        private readonly TradeServer.Server server;
+        private readonly LiveServer live = new LiveServer();
 
         public KLineServer()
         {
-            TcpListener a = new TcpListener(IPAddress.Loopback, 0), b = new TcpListener(IPAddress.Loopback, 0);
-            a.Start();
-            b.Start();
-            int http = ((IPEndPoint)a.LocalEndpoint).Port, quote = ((IPEndPoint)b.LocalEndpoint).Port;
-            a.Stop();
-            b.Stop();
-            server = TradeServer.Server.Start(http, quote);
             KLineDataProvider.Cache["XAUUSD"] = new Product("XAUUSD");
-            ReceiverManager.SetServerList(new List<IPEndPoint> { new IPEndPoint(IPAddress.Loopback, quote) });
+            ReceiverManager.SetServerList(new List<IPEndPoint> { live.QuotePoint });
             KLineDataProvider.Start();
         }
 
-        public void Dispose() { server.Stop(); }
-
-        public static bool WaitUntil(Func<bool> test, int ms = 5000)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(ms);
-            while (!test())
-            {
-                if (DateTime.Now > end) return false;
-                Thread.Sleep(20);
-            }
-            return true;
-        }
+        public void Dispose() { live.Dispose(); }
     }
 
     [Collection("KLine")]
@@ -55,7 +35,7 @@ namespace K8S.Tests
         private static List<StockModel> Load(string interval)
         {
             List<StockModel> list = null;
-            Assert.True(KLineServer.WaitUntil(() => (list = KLineDataProvider.GetBatchData("XAUUSD", interval)) != null && list.Count > 1));
+            Assert.True(LiveServer.WaitUntil(() => (list = KLineDataProvider.GetBatchData("XAUUSD", interval)) != null && list.Count > 1));
             return list;
         }
 
@@ -64,13 +44,13 @@ namespace K8S.Tests
         {
             Assert.NotNull(new Product("X").ProductM1);
             Product p = KLineDataProvider.GetProductByCode("XAUUSD");
-            Assert.True(KLineServer.WaitUntil(() => p.ProductM1.Close > 0 && p.GetStockModelByInterval("H1") != null));
+            Assert.True(LiveServer.WaitUntil(() => p.ProductM1.Close > 0 && p.GetStockModelByInterval("H1") != null));
             Assert.True(p.ProductD1.High >= p.ProductD1.Low && p.ProductD1.Low > 0);
 
             List<StockModel> list = Load("M1");
             StockModel seen = p.ProductM1;
-            Assert.True(KLineServer.WaitUntil(() => p.ProductM1 != seen, 3000));
-            Assert.True(KLineServer.WaitUntil(() =>
+            Assert.True(LiveServer.WaitUntil(() => p.ProductM1 != seen, 3000));
+            Assert.True(LiveServer.WaitUntil(() =>
             {
                 StockModel live = p.ProductM1, last = list[list.Count - 1];
                 return last.Date == live.Date && last.Close == live.Close;

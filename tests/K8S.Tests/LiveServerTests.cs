@@ -30,6 +30,15 @@ namespace K8S.Tests
             Server = TradeServer.Server.Start(http, quote);
         }
 
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         public IPEndPoint QuotePoint { get { return new IPEndPoint(IPAddress.Loopback, Server.QuotePort); } }
 
         public void UseHttp()
@@ -100,7 +109,7 @@ namespace K8S.Tests
             HttpHelper.RemoteServerReConnect += onReconnect;
             try
             {
-                HttpHelper.ServerList = new List<ServerInfo> { new ServerInfo { IP = "127.0.0.1", Port = HttpHelperOfflineTests.FreePort(), Name = "none" } };
+                HttpHelper.ServerList = new List<ServerInfo> { new ServerInfo { IP = "127.0.0.1", Port = LiveServer.FreePort(), Name = "none" } };
                 HttpHelper.SetUrl();
                 Assert.Equal("", HttpHelper.DownloadString("Product", "Query4906"));
                 Assert.Equal(0, reconnects);
