@@ -298,13 +298,12 @@ namespace TradeServer
 
         static JObject EntrustRow(Order o)
         {
-            string type = o.Limit ? "限价交易" : "止损交易";
             return new JObject
             {
                 ["ID"] = o.ID.ToString(Inv), ["OrderNum"] = o.Num, ["CreateTime"] = T(o.OpenTime),
                 ["ProductID"] = o.P.ID.ToString(Inv), ["ProductName"] = o.P.Name, ["DeputePrice"] = N(o.OpenPrice),
                 ["DealName"] = o.Buy ? "买" : "卖", ["OrderCount"] = o.Count.ToString("0.##", Inv),
-                ["DeputeName"] = type, ["OrderTypeName"] = type,
+                ["DeputeName"] = o.Limit ? "限价交易" : "止损交易",
                 ["IsProfit"] = o.IsProfit ? "1" : "0", ["IsLoss"] = o.IsLoss ? "1" : "0",
                 ["ProfitPrice"] = N(o.ProfitPrice), ["LossPrice"] = N(o.LossPrice)
             };
@@ -502,12 +501,11 @@ namespace TradeServer
             Product p = ProductById(S(a, "f4"));
             if (u == null || p == null) return Fail("用户或产品不存在！");
             if (D(a, "f6") <= 0 || D(a, "f16") <= 0) return Fail("委托数量或价格错误！");
-            int id = nextOrder++;
-            Order o = new Order
-            {
-                ID = id, Num = DateTime.Now.ToString("yyyyMMdd") + id.ToString("D6"), Acc = u, P = p, Buy = I(a, "f5") == 1,
-                Count = D(a, "f6"), OpenPrice = D(a, "f16"), Limit = I(a, "t") == 1, IsProfit = I(a, "f9") == 1, IsLoss = I(a, "f10") == 1
-            };
+            Order o = NewOrder(u, p, I(a, "f5") == 1, D(a, "f6"));
+            o.OpenPrice = D(a, "f16");
+            o.Limit = I(a, "t") == 1;
+            o.IsProfit = I(a, "f9") == 1;
+            o.IsLoss = I(a, "f10") == 1;
             o.ProfitPrice = o.IsProfit ? D(a, "f7") : 0;
             o.LossPrice = o.IsLoss ? D(a, "f8") : 0;
             entrusts.Add(o);
@@ -597,7 +595,7 @@ namespace TradeServer
             Account u = User(I(a, "ManagerID"));
             if (u != null) u.Read.Add((int)n["ID"]);
             return Ok(new { ID = (int)n["ID"], Type = (string)n["Type"], Title = (string)n["Title"], SendTime = (string)n["SendTime"],
-                Content = (string)n["Text"], Text = (string)n["Text"] });
+                Text = (string)n["Text"] });
         }
 
         /// <summary>The HISTORY reply line for one product and interval.</summary>
