@@ -107,15 +107,10 @@ namespace AvalonDock.Layout
             get { return IsSelected; }
             set
             {
-                if (!value)
+                // A selected TabItem is its TabControl's selected tab.
+                if (value)
                 {
-                    return;
-                }
-                IsSelected = true;
-                LayoutDocumentPane pane = Parent as LayoutDocumentPane;
-                if (pane != null)
-                {
-                    pane.SelectedItem = this;
+                    IsSelected = true;
                 }
             }
         }
