@@ -34,7 +34,10 @@ namespace K8S.Model
         {
             lock (sync)
             {
-                if (receiver != null) return;
+                if (receiver != null)
+                {
+                    return;
+                }
                 receiver = new ReceiverBase();
             }
             receiver.NewDataReceived += receiver_NewDataReceived;
@@ -61,16 +64,25 @@ namespace K8S.Model
         public static List<StockModel> GetBatchData(string table, string interval)
         {
             Product p = GetProductByCode(table);
-            if (p == null) return null;
+            if (p == null)
+            {
+                return null;
+            }
             List<StockModel> list = p.GetHistory(interval);
-            if (list != null) return list;
+            if (list != null)
+            {
+                return list;
+            }
             string key = table + "|" + interval;
             bool send;
             lock (sync)
             {
                 send = asked.Add(key);
             }
-            if (send) receiver.SendMessage("HISTORY|" + key);
+            if (send)
+            {
+                receiver.SendMessage("HISTORY|" + key);
+            }
             DateTime end = DateTime.Now.AddMilliseconds(HistoryWait);
             lock (sync)
             {
@@ -93,7 +105,10 @@ namespace K8S.Model
         public static void Clear(string table, string interval)
         {
             Product p = GetProductByCode(table);
-            if (p == null) return;
+            if (p == null)
+            {
+                return;
+            }
             lock (sync)
             {
                 asked.Remove(table + "|" + interval);
@@ -123,12 +138,21 @@ namespace K8S.Model
             try
             {
                 string[] f = Encoding.UTF8.GetString(buffer, offset, length).Split('|');
-                if (f.Length < 3 || (f[0] != "BAR" && f[0] != "HISTORY")) return;
+                if (f.Length < 3 || (f[0] != "BAR" && f[0] != "HISTORY"))
+                {
+                    return;
+                }
                 Product p = GetProductByCode(f[1]);
-                if (p == null) return;
+                if (p == null)
+                {
+                    return;
+                }
                 if (f[0] == "BAR")
                 {
-                    if (f.Length > 3) p.SetBar(f[2], ParseBar(f[3]));
+                    if (f.Length > 3)
+                    {
+                        p.SetBar(f[2], ParseBar(f[3]));
+                    }
                     return;
                 }
                 List<StockModel> bars = new List<StockModel>();

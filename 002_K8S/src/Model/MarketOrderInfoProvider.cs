@@ -27,7 +27,10 @@ namespace K8S.Model
 
         public static void Start()
         {
-            if (worker != null) return;
+            if (worker != null)
+            {
+                return;
+            }
             worker = new BackgroundWorker();
             worker.DoWork += worker_DoWork;
             worker.RunWorkerAsync();
@@ -59,9 +62,15 @@ namespace K8S.Model
             UserInfo user = UserInfoProvider.User;
             string r = HttpHelper.DownloadString("Order", "Query5709", new { UID = user.ID, PageIndex = 1, PageSize = 10000, Platform = SystemConfig.PlatformName });
             JsonResult jr = JsonHelper.DeserializeResult(r, InterfaceType.API);
-            if (jr == null || jr.Success != "true" || jr.Content == null) return;
+            if (jr == null || jr.Success != "true" || jr.Content == null)
+            {
+                return;
+            }
             JToken records = jr.Content["Result"];
-            if (records == null) return;
+            if (records == null)
+            {
+                return;
+            }
 
             // 删除已平仓订单
             List<string> ids = records.Select(p => p["ID"] + "").ToList();

@@ -9,7 +9,8 @@ namespace K8S.Model.DataModel
     /// </summary>
     public class DataItem : INotifyPropertyChanged
     {
-        private string status, brush;
+        private string status;
+        private string brush;
 
         public string ID { get; set; }
         public string Title { get; set; }
@@ -21,7 +22,10 @@ namespace K8S.Model.DataModel
         private void OnPropertyChanged(string property)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null) handler(this, new PropertyChangedEventArgs(property));
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(property));
+            }
         }
     }
 }

@@ -9,9 +9,29 @@ namespace K8S.Model.DataModel
     /// </summary>
     public class EntrustOrderInfo : INotifyPropertyChanged
     {
-        private string orderID, orderNumber, openTime, productID, productName, openPrice, deal, orderCount, entrustType;
-        private string isProfit, isLoss, lossPrice, profitPrice, isSell, point, colorPoint, buy, sell, profitSize, lossSize, entrustSize;
-        private float fixedly, contractNumber;
+        private string orderID;
+        private string orderNumber;
+        private string openTime;
+        private string productID;
+        private string productName;
+        private string openPrice;
+        private string deal;
+        private string orderCount;
+        private string entrustType;
+        private string isProfit;
+        private string isLoss;
+        private string lossPrice;
+        private string profitPrice;
+        private string isSell;
+        private string point;
+        private string colorPoint;
+        private string buy;
+        private string sell;
+        private string profitSize;
+        private string lossSize;
+        private string entrustSize;
+        private float fixedly;
+        private float contractNumber;
         private DateTime lastReceiveTime;
         private Brush dataGridRowBackground;
 
@@ -45,7 +65,10 @@ namespace K8S.Model.DataModel
         private void OnPropertyChanged(string property)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null) handler(this, new PropertyChangedEventArgs(property));
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(property));
+            }
         }
     }
 }

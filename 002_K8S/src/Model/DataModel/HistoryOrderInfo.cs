@@ -32,7 +32,10 @@ namespace K8S.Model.DataModel
         private void OnPropertyChanged(string property)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null) handler(this, new PropertyChangedEventArgs(property));
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(property));
+            }
         }
     }
 }

@@ -11,12 +11,29 @@ namespace K8S.Model.DataModel
     /// </summary>
     public class OrderInfo : INotifyPropertyChanged
     {
-        private string orderID, productID, productName, deal, orderCount, openPrice, nowPrice, isSell;
-        private string isProfit, isLoss, profitPrice, lossPrice, profitAndLoss, netProfit, buy, sell, profitSize, lossSize;
+        private string orderID;
+        private string productID;
+        private string productName;
+        private string deal;
+        private string orderCount;
+        private string openPrice;
+        private string nowPrice;
+        private string isSell;
+        private string isProfit;
+        private string isLoss;
+        private string profitPrice;
+        private string lossPrice;
+        private string profitAndLoss;
+        private string netProfit;
+        private string buy;
+        private string sell;
+        private string profitSize;
+        private string lossSize;
         private float contractNumber;
         private DateTime lastReceiveTime;
         private bool isChecked;
-        private Brush dataGridRowBackground, dataGridRowBackground1;
+        private Brush dataGridRowBackground;
+        private Brush dataGridRowBackground1;
 
         public string OrderID { get { return orderID; } set { orderID = value; OnPropertyChanged("OrderID"); } }
         public string ProductID { get { return productID; } set { productID = value; OnPropertyChanged("ProductID"); } }
@@ -46,7 +63,10 @@ namespace K8S.Model.DataModel
         private void OnPropertyChanged(string property)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null) handler(this, new PropertyChangedEventArgs(property));
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(property));
+            }
         }
     }
 }

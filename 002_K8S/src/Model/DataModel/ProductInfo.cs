@@ -11,14 +11,37 @@ namespace K8S.Model.DataModel
     /// </summary>
     public class ProductInfo : INotifyPropertyChanged
     {
-        private string productId, productName, tableName, isBuy, isSell, profitSize, lossSize, entrustSize;
-        private string sell, buy, change, changeRate, arrow, buyInt, buyFloat, sellInt, sellFloat, high, low, toolTip;
+        private string productId;
+        private string productName;
+        private string tableName;
+        private string isBuy;
+        private string isSell;
+        private string profitSize;
+        private string lossSize;
+        private string entrustSize;
+        private string sell;
+        private string buy;
+        private string change;
+        private string changeRate;
+        private string arrow;
+        private string buyInt;
+        private string buyFloat;
+        private string sellInt;
+        private string sellFloat;
+        private string high;
+        private string low;
+        private string toolTip;
         private int scale;
-        private float contractNumber, baseNum, fixedly;
+        private float contractNumber;
+        private float baseNum;
+        private float fixedly;
         private double lastClose;
         private DateTime lastReceiveTime;
         private Visibility visibility;
-        private Brush brush, colorTrade, colorBg, colorChange;
+        private Brush brush;
+        private Brush colorTrade;
+        private Brush colorBg;
+        private Brush colorChange;
 
         public string ProductId { get { return productId; } set { productId = value; OnPropertyChanged("ProductId"); } }
         public string ProductName { get { return productName; } set { productName = value; OnPropertyChanged("ProductName"); } }
@@ -56,7 +79,10 @@ namespace K8S.Model.DataModel
         private void OnPropertyChanged(string property)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null) handler(this, new PropertyChangedEventArgs(property));
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(property));
+            }
         }
     }
 }

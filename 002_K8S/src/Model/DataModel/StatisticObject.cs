@@ -8,7 +8,12 @@ namespace K8S.Model.DataModel
     /// </summary>
     public class StatisticObject : INotifyPropertyChanged
     {
-        private string name, total, totalNet, colorTotal, colorNet, action;
+        private string name;
+        private string total;
+        private string totalNet;
+        private string colorTotal;
+        private string colorNet;
+        private string action;
         private int orderCount;
         private Brush dataGridRowBackground;
 
@@ -25,7 +30,10 @@ namespace K8S.Model.DataModel
         private void OnPropertyChanged(string property)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null) handler(this, new PropertyChangedEventArgs(property));
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(property));
+            }
         }
     }
 }
