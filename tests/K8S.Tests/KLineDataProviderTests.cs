@@ -40,7 +40,7 @@ namespace K8S.Tests
         }
 
         [Fact]
-        public void LiveBarsComeFromTheFeedAndExtendTheHistory()
+        public void LiveBarsComeFromTheFeedAndStayOutOfTheHistory()
         {
             Assert.NotNull(new Product("X").ProductM1);
             Product p = KLineDataProvider.GetProductByCode("XAUUSD");
@@ -50,11 +50,27 @@ namespace K8S.Tests
             List<StockModel> list = Load("M1");
             StockModel seen = p.ProductM1;
             Assert.True(LiveServer.WaitUntil(() => p.ProductM1 != seen, 3000));
-            Assert.True(LiveServer.WaitUntil(() =>
-            {
-                StockModel live = p.ProductM1, last = list[list.Count - 1];
-                return last.Date == live.Date && last.Close == live.Close;
-            }, 3000));
+            Assert.True(list[list.Count - 1].Date < p.ProductM1.Date);
+        }
+
+        [Fact]
+        public void ABarOfANewMinuteAppendsTheLiveBarWithItsLastValuesToTheHistory()
+        {
+            DateTime t = new DateTime(2026, 12, 14, 5, 22, 0);
+            Product p = new Product("X");
+            p.SetHistory("M1", new List<StockModel> { Bar(t.AddMinutes(-1), 1), Bar(t, 2) });
+            p.SetBar("M1", Bar(t, 3));
+            p.SetBar("M1", Bar(t.AddMinutes(1), 4));
+
+            List<StockModel> list = p.GetHistory("M1");
+            Assert.Equal(new[] { t.AddMinutes(-1), t }, list.Select(b => b.Date));
+            Assert.Equal(3, list[1].Close);
+            Assert.Equal(4, p.ProductM1.Close);
+        }
+
+        private static StockModel Bar(DateTime time, double close)
+        {
+            return new StockModel { Date = time, Open = close, High = close, Low = close, Close = close, LastClose = close };
         }
 
         [Fact]

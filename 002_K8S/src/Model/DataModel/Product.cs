@@ -5,7 +5,7 @@ namespace K8S.Model.DataModel
 {
     /// <summary>
     /// One product's quotes, kept by KLineDataProvider under its upper-case table name: the live bar
-    /// of each interval and, per interval, the history the quote server answered (oldest first).
+    /// of each interval and, per interval, the finished bars (oldest first).
     /// </summary>
     public class Product
     {
@@ -43,36 +43,27 @@ namespace K8S.Model.DataModel
         }
 
         /// <summary>
-        /// A new live bar: it replaces the history's last bar when the time is the same (the values
-        /// are copied into that bar, so a list being read is not invalidated) and is appended when
-        /// newer.
+        /// A new live bar: a bar newer than the interval's live bar closes that one, which is
+        /// appended with its last values to the interval's history (when loaded); a bar with the
+        /// live bar's time replaces it.
         /// </summary>
         internal void SetBar(string interval, StockModel bar)
         {
             lock (sync)
             {
-                live[interval] = bar;
+                StockModel current;
                 List<StockModel> list;
-                if (!history.TryGetValue(interval, out list)) return;
-                StockModel last = list.Count > 0 ? list[list.Count - 1] : null;
-                if (last != null && last.Date == bar.Date)
+                if (live.TryGetValue(interval, out current) && bar.Date > current.Date && history.TryGetValue(interval, out list))
                 {
-                    last.Open = bar.Open;
-                    last.High = bar.High;
-                    last.Low = bar.Low;
-                    last.Close = bar.Close;
-                    last.LastClose = bar.LastClose;
+                    list.Add(current);
                 }
-                else if (last == null || bar.Date > last.Date)
-                {
-                    list.Add(new StockModel { Date = bar.Date, Open = bar.Open, High = bar.High, Low = bar.Low, Close = bar.Close, LastClose = bar.LastClose });
-                }
+                live[interval] = bar;
             }
         }
 
         /// <summary>
-        /// The history of the interval, null while none has been answered. The list is the one
-        /// live bars keep extending, so a chart holding it sees the new bars.
+        /// The finished bars of the interval, null while none has been answered. The list is the
+        /// one closed live bars are appended to, so a chart holding it sees the new bars.
         /// </summary>
         internal List<StockModel> GetHistory(string interval)
         {
@@ -84,10 +75,19 @@ namespace K8S.Model.DataModel
             }
         }
 
+        /// <summary>
+        /// A history answer, whose last bar is the current one: that bar becomes the interval's
+        /// live bar, the history keeps the finished bars.
+        /// </summary>
         internal void SetHistory(string interval, List<StockModel> bars)
         {
             lock (sync)
             {
+                if (bars.Count > 0)
+                {
+                    live[interval] = bars[bars.Count - 1];
+                    bars.RemoveAt(bars.Count - 1);
+                }
                 history[interval] = bars;
             }
         }
