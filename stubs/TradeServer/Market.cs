@@ -226,8 +226,8 @@ namespace TradeServer
 
         JObject CashRow(Account u, decimal money, string type)
         {
-            return new JObject { ["MoneyNum"] = N(money), ["Name"] = u.Name, ["Account"] = u.Number, ["TypeName"] = type,
-                ["CreateMoney"] = N(u.Balance), ["NowMoney"] = N(u.Balance + money), ["UpdateTime"] = T(DateTime.Now) };
+            return new JObject { ["MoneyNum"] = (u.Cash.Count + 1).ToString(Inv), ["Name"] = u.Name, ["Account"] = u.Number, ["TypeName"] = type,
+                ["CreateMoney"] = N(money), ["NowMoney"] = N(u.Balance + money), ["UpdateTime"] = T(DateTime.Now) };
         }
 
         // The price an open order would close at now: the sell price for a buy, the buy price for a sell.
@@ -550,7 +550,7 @@ namespace TradeServer
             return Ok(new
             {
                 Account = u.Number, Name = u.Name, AccountMoney = N(u.Balance), OpenTime = T(u.Created), LastLoginTime = T(u.LastLogin),
-                IntoMoney = N(u.Cash.Where(c => (string)c["TypeName"] == "入金").Sum(c => decimal.Parse((string)c["MoneyNum"], Inv))),
+                IntoMoney = N(u.Cash.Where(c => (string)c["TypeName"] == "入金").Sum(c => decimal.Parse((string)c["CreateMoney"], Inv))),
                 OutMoney = N(0), ProfitAndLossMoney = N(closed.Sum(PL)), DepositMoney = N(closed.Sum(Fee)),
                 InterestMoney = N(closed.Sum(Interest)), BonusMoney = N(0), NetAccount = N(equity),
                 ProfitAndLoss = N(open.Sum(PL)), ProcessFee = N(open.Sum(Fee)), Interest = N(open.Sum(Interest)),
