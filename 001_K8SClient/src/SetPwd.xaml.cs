@@ -89,6 +89,7 @@ namespace K8S.Client
                                 {
                                     if (jr.Success == "true")
                                     {
+                                        user.Pwd = pwd2;
                                         PopupManager.ShowDialog("修改成功！", PopupStyle.Success, "成功");
                                         this.Close();
                                     }
