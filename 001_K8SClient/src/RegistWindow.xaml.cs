@@ -67,6 +67,11 @@ namespace K8S.Client
             }
             else if (tag == "set")
             {
+                ConfigWindow win = new ConfigWindow();
+                win.Owner = this;
+                win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                win.ShowDialog();
+                LoadServerInfo();
             }
             else if (tag == "login")
             {
