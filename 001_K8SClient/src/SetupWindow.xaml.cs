@@ -99,7 +99,10 @@ namespace K8S.Client
             }
 
             System.Threading.Thread.Sleep(200);
-            SoundHelper.PlaySound(SoundType.Connect);
+            if (SystemConfig.EnableVoice)
+            {
+                SoundHelper.PlaySound(SoundType.Connect);
+            }
             loadComplete = true;
             worker.CancelAsync();
         }
