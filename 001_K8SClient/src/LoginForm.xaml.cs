@@ -116,7 +116,7 @@ namespace K8S.Client
             }
             else if (tag == "3")
             {
-                System.Diagnostics.Process.Start("tencent://message/?Menu=yes&amp;amp;uin=100000001&amp;amp;Service=58&amp;amp;SigT=YOUR_SIGT&amp;amp;SigU=YOUR_SIGU");
+                System.Diagnostics.Process.Start("tencent://message/?Menu=yes&uin=100000001&Service=58&SigT=YOUR_SIGT&SigU=YOUR_SIGU");
             }
             else
             {

@@ -756,11 +756,11 @@ namespace K8S.Client
 					{
 						if (UserInfoProvider.User.QQType == "1")
 						{
-							System.Diagnostics.Process.Start("tencent://message/?Menu=yes&amp;amp;uin=" + UserInfoProvider.User.QQNum + "&amp;amp;Service=58&amp;amp;SigT=SIGT_PLACEHOLDER&amp;amp;SigU=SIGU_PLACEHOLDER");
+							System.Diagnostics.Process.Start("tencent://message/?Menu=yes&uin=" + UserInfoProvider.User.QQNum + "&Service=58&SigT=SIGT_PLACEHOLDER&SigU=SIGU_PLACEHOLDER");
 						}
 						else
 						{
-							System.Diagnostics.Process.Start("tencent://message/?Menu=yes&amp;amp;uin=" + UserInfoProvider.User.QQNum);
+							System.Diagnostics.Process.Start("tencent://message/?Menu=yes&uin=" + UserInfoProvider.User.QQNum);
 						}
 					}
 					catch
