@@ -64,7 +64,7 @@ namespace K8S.Client
                             {
                                 model.AccountType = 1;
                             }
-                            model.Pwd = EncryptHelper.DESDecrypt(dr["Token"] + "", model.LastLoginTime.Substring(6));
+                            model.Pwd = EncryptHelper.Unprotect(dr["Token"] + "", model.LastLoginTime.Substring(6));
                             accountList.Add(model);
                         }
                         catch { }
@@ -302,8 +302,7 @@ namespace K8S.Client
                                 if (chkRem.IsChecked == true)//保存账户信息，密码加密
                                 {
                                     var time = DateTime.Now.ToString("yyyyMMddHHmmss");
-                                    var fourdigit = time.Substring(6);
-                                    pwd = EncryptHelper.DESEncrypt(pwd, fourdigit);
+                                    pwd = EncryptHelper.Protect(pwd);
                                     SaveAccountInfo(account, pwd, time, accountType + "", true);
                                 }
                                 else
@@ -331,6 +330,12 @@ namespace K8S.Client
                                         this.borderLogin.IsEnabled = true;
                                         this.txtLogin.Text = "登  录";
                                     }
+                                }
+                                else
+                                {
+                                    PopupManager.ShowDialog("未获取到产品列表！", PopupStyle.Information, "警告");
+                                    this.borderLogin.IsEnabled = true;
+                                    this.txtLogin.Text = "登  录";
                                 }
                             }
                             else

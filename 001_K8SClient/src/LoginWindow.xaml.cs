@@ -50,7 +50,7 @@ namespace K8S.Client
                     user.Token = string.Concat(content["Token"]);
                     user.ID = 2;
                     string str2 = string.Concat(content["TableName"]);
-                    // When TableName is empty, nothing is started and input stays disabled.
+                    // When TableName is empty, nothing is started and the login button comes back.
                     if (!string.IsNullOrEmpty(str2))
                     {
                         string[] productCodes = str2.Split(new char[] { ',' });
@@ -64,6 +64,10 @@ namespace K8S.Client
                             // feed sees every code; setting DialogResult closes the window.
                             base.DialogResult = true;
                         }
+                    }
+                    else
+                    {
+                        this.btnLogin.IsEnabled = true;
                     }
                 }
                 else

@@ -182,8 +182,7 @@ namespace K8S.Client
                                     borderRegist.IsEnabled = true;
                                     string account = o["Account"] + "";
                                     string time = DateTime.Now.ToString("yyyyMMddHHmmss");
-                                    string sqlDayKey = time.Substring(6);//获取当前时间的第7位以后的所有字符串，即当前日期+当前时间6位数  用于加密字符
-                                    string newPWD = EncryptHelper.DESEncrypt(pwd2, sqlDayKey);//用当前时间加密
+                                    string newPWD = EncryptHelper.Protect(pwd2);//为当前 Windows 用户加密
                                     SaveAccountInfo(account, newPWD, time,"0",true);
                                     this.Close();
                                     RegistSuccess rs = new RegistSuccess(account) { WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen };

@@ -6,11 +6,31 @@ using System.Text;
 namespace K8S.Common
 {
   /// <summary>
-  /// DES for the passwords saved in the local database; the key is 8 characters (the tail of the
-  /// yyyyMMddHHmmss time saved beside the password).
+  /// The passwords saved in the local database: Protect keeps them for the current Windows user
+  /// (DPAPI). DES, whose 8-character key is the tail of the yyyyMMddHHmmss time saved beside the
+  /// password, is what older versions saved; Unprotect still reads it.
   /// </summary>
   public static class EncryptHelper
   {
+    public static string Protect(string text)
+    {
+      if (string.IsNullOrEmpty(text)) return "";
+      return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(text), null, DataProtectionScope.CurrentUser));
+    }
+
+    public static string Unprotect(string text, string key)
+    {
+      if (string.IsNullOrEmpty(text)) return "";
+      try
+      {
+        return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(text), null, DataProtectionScope.CurrentUser));
+      }
+      catch (CryptographicException)
+      {
+        return DESDecrypt(text, key);
+      }
+    }
+
     public static string DESEncrypt(string text, string key)
     {
       if (string.IsNullOrEmpty(text)) return "";
