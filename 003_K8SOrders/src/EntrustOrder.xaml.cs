@@ -36,6 +36,8 @@ namespace K8S.Orders
 
         //交易手数限制
         private decimal volMax, volMin;
+        // True while an order request is in flight; validation then leaves the submit button off.
+        private bool ordering;
 
         //委托价格限制
         decimal priceMin, priceMax;
@@ -66,8 +68,8 @@ namespace K8S.Orders
             numOrderCount.Increment = numProfit.Increment = numLoss.Increment = increment;
 
             // If the account limits can't be parsed, the lot range falls back to 1 to 5.
-            volMax = Converter.ToInt(UserInfoProvider.User.MaxVolume, 5);
-            volMin = Converter.ToInt(UserInfoProvider.User.MinVolume, 1);
+            volMax = Converter.ToDecimal(UserInfoProvider.User.MaxVolume, 5);
+            volMin = Converter.ToDecimal(UserInfoProvider.User.MinVolume, 1);
             numOrderCount.Value = Converter.ToDecimal(UserInfoProvider.User.MinVolume, 1);
             blockVolume.Text = "交易手数(" + UserInfoProvider.User.MinVolume + "-" + UserInfoProvider.User.MaxVolume + ")";
 
@@ -269,7 +271,7 @@ namespace K8S.Orders
             }
             else
             {
-                borderSubmit.IsEnabled = true;
+                borderSubmit.IsEnabled = !ordering;
                 borderSubmitErr.Visibility = Visibility.Collapsed;
             }
         }
@@ -368,7 +370,7 @@ namespace K8S.Orders
             }
             else
             {
-                borderSubmit.IsEnabled = true;
+                borderSubmit.IsEnabled = !ordering;
                 borderSubmitErr.Visibility = Visibility.Collapsed;
             }
         }
@@ -646,6 +648,7 @@ namespace K8S.Orders
             // The button is disabled during the request to prevent duplicate orders. It is
             // re-enabled only on an error or a rejected result.
             borderSubmit.IsEnabled = false;
+            ordering = true;
             HttpHelper.DownloadStringAsync("Order", "Query5902", new
             {
                 f3 = UserInfoProvider.User.ID,
@@ -662,6 +665,7 @@ namespace K8S.Orders
                 c = SystemConfig.PlatformName
             }, (s, ev) =>
                 {
+                    ordering = false;
                     // On a transport error the order is treated as not created, and the user can
                     // retry.
                     if (HttpHelper.ExceptionOccur(ev))
@@ -673,6 +677,8 @@ namespace K8S.Orders
                     string strResult = Encoding.UTF8.GetString(ev.Result);
                     if (string.IsNullOrEmpty(strResult))
                     {
+                        borderSubmit.IsEnabled = true;
+                        PopupManager.ShowDialog("出现错误，创建订单失败！", PopupStyle.Warning, "警告");
                         return;
                     }
                     JsonResult result = JsonHelper.DeserializeResult(strResult);

@@ -333,13 +333,13 @@ namespace K8S.Orders
 
                         if (order.Deal == "买")
                         {
-                            // First gap uses user.Scale rather than product.Scale, and strips the
-                            // minus sign instead of calling Math.Abs.
-                            order.Point = (Converter.ToFloat(product.Buy, 0) - Converter.ToFloat(order.OpenPrice, 0)).ToString("F" + user.Scale).Replace("-", "");
+                            // First gap, formatted with the product's Scale; the minus sign is
+                            // stripped instead of calling Math.Abs.
+                            order.Point = (Converter.ToFloat(product.Buy, 0) - Converter.ToFloat(order.OpenPrice, 0)).ToString("F" + product.Scale).Replace("-", "");
                         }
                         else
                         {
-                            order.Point = (Converter.ToFloat(product.Sell, 0) - Converter.ToFloat(order.OpenPrice, 0)).ToString("F" + user.Scale).Replace("-", "");
+                            order.Point = (Converter.ToFloat(product.Sell, 0) - Converter.ToFloat(order.OpenPrice, 0)).ToString("F" + product.Scale).Replace("-", "");
                         }
 
 

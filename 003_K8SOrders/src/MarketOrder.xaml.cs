@@ -46,8 +46,8 @@ namespace K8S.Orders
             // 0.001.
             numOrderCount.Increment = numProfit.Increment = numLoss.Increment = increment = GetIncrement(scale);
 
-            volMax = Converter.ToInt(UserInfoProvider.User.MaxVolume, 5);
-            volMin = Converter.ToInt(UserInfoProvider.User.MinVolume, 1);
+            volMax = Converter.ToDecimal(UserInfoProvider.User.MaxVolume, 5);
+            volMin = Converter.ToDecimal(UserInfoProvider.User.MinVolume, 1);
             // Order size starts at the user's minimum volume, so the first validation pass sees a
             // value inside its own range.
             numOrderCount.Value = Converter.ToDecimal(UserInfoProvider.User.MinVolume, 1);
@@ -76,6 +76,8 @@ namespace K8S.Orders
 
         int scale;
         decimal increment;
+        // True while an order request is in flight; validation then leaves the trade buttons off.
+        bool ordering;
 
         SolidColorBrush validBrush = new SolidColorBrush(Color.FromArgb(255, 42, 42, 42));
         SolidColorBrush invalidBrush = new SolidColorBrush(Color.FromArgb(255, 159, 71, 71));
@@ -282,8 +284,8 @@ namespace K8S.Orders
             }
             else
             {
-                borderBuy.IsEnabled = true;
-                borderSell.IsEnabled = true;
+                borderBuy.IsEnabled = !ordering;
+                borderSell.IsEnabled = !ordering;
                 borderSellErr.Visibility = Visibility.Hidden;
                 borderBuyErr.Visibility = Visibility.Hidden;
             }
@@ -384,8 +386,8 @@ namespace K8S.Orders
             }
             else
             {
-                borderBuy.IsEnabled = true;
-                borderSell.IsEnabled = true;
+                borderBuy.IsEnabled = !ordering;
+                borderSell.IsEnabled = !ordering;
                 borderSellErr.Visibility = Visibility.Hidden;
                 borderBuyErr.Visibility = Visibility.Hidden;
             }
@@ -515,6 +517,7 @@ namespace K8S.Orders
                // failure path in the callback turns them back on.
                borderBuy.IsEnabled = false;
                borderSell.IsEnabled = false;
+               ordering = true;
 
                HttpHelper.DownloadStringAsync(
                    "Order",
@@ -535,7 +538,7 @@ namespace K8S.Orders
                   },
                   (s, ev) =>
                {
-                   
+                   ordering = false;
                    if (HttpHelper.ExceptionOccur(ev))
                    {
                        PopupManager.ShowDialog("出现错误，创建订单失败！", PopupStyle.Warning, "警告");
@@ -546,7 +549,9 @@ namespace K8S.Orders
                    string result = Encoding.UTF8.GetString(ev.Result);
                    if (String.IsNullOrEmpty(result))
                    {
-                       // An empty reply returns without turning the buttons back on.
+                       PopupManager.ShowDialog("出现错误，创建订单失败！", PopupStyle.Warning, "警告");
+                       borderBuy.IsEnabled = true;
+                       borderSell.IsEnabled = true;
                        return;
                    }
 

@@ -67,8 +67,8 @@ namespace K8S.Orders
             numProfit.Increment = numLoss.Increment = increment;
 
 
-            volMax = Converter.ToInt(UserInfoProvider.User.MaxVolume, 5);
-            volMin = Converter.ToInt(UserInfoProvider.User.MinVolume, 1);
+            volMax = Converter.ToDecimal(UserInfoProvider.User.MaxVolume, 5);
+            volMin = Converter.ToDecimal(UserInfoProvider.User.MinVolume, 1);
 
             DataContext = order;
 
@@ -163,8 +163,8 @@ namespace K8S.Orders
                 return;
             }
 
-            // Each checked row sets borderSubmitErr on its own, so the profit row's result
-            // overrides the loss row's result whenever both are checked.
+            // Each checked row sets borderSubmitErr; a valid profit row keeps a checked, invalid
+            // loss row's banner.
             if (cbLoss.IsChecked == true)
             {
                 bool correct = TestNumber(scale, numLoss.Value + "", lossMax, lossMin);
@@ -210,7 +210,10 @@ namespace K8S.Orders
                 else
                 {
                     (numProfit.Parent as Border).Background = validBrush;
-                    borderSubmitErr.Visibility = Visibility.Collapsed;
+                    if (cbLoss.IsChecked != true || (numLoss.Parent as Border).Background == validBrush)
+                    {
+                        borderSubmitErr.Visibility = Visibility.Collapsed;
+                    }
                     
                     if (order.Deal == "买")
                     {
@@ -285,7 +288,10 @@ namespace K8S.Orders
                 else
                 {
                     (numProfit.Parent as Border).Background = validBrush;
-                    borderSubmitErr.Visibility = Visibility.Collapsed;
+                    if (cbLoss.IsChecked != true || (numLoss.Parent as Border).Background == validBrush)
+                    {
+                        borderSubmitErr.Visibility = Visibility.Collapsed;
+                    }
                     
                     if (order.Deal == "买")
                     {

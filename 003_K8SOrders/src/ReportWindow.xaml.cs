@@ -193,21 +193,21 @@ namespace K8S.Orders
                       model.ProductName = "-";
                       model.OpenPrice = "-";
                       model.OpenTime = "-";
-                      var t1 = 0f;
-                      var t2 = 0f;
-                      var t3 = 0f;
-                      var t4 = 0f;
-                      var t5 = 0f;
-                      var t6 = 0f;
+                      var t1 = 0m;
+                      var t2 = 0m;
+                      var t3 = 0m;
+                      var t4 = 0m;
+                      var t5 = 0m;
+                      var t6 = 0m;
 
                       foreach (var d in data)
                       {
-                          t1 = t1 + Converter.ToFloat(d.OrderCount, 0);
-                          t2 = t2 + Converter.ToFloat(d.OccupyFunds, 0);
-                          t3 = t3 + Converter.ToFloat(d.Deposit, 0);
-                          t4 = t4 + Converter.ToFloat(d.Interest, 0);
-                          t5 = t5 + Converter.ToFloat(d.ProfitAndLoss, 0);
-                          t6 = t6 + Converter.ToFloat(d.NetProfit, 0);
+                          t1 = t1 + Converter.ToDecimal(d.OrderCount, 0);
+                          t2 = t2 + Converter.ToDecimal(d.OccupyFunds, 0);
+                          t3 = t3 + Converter.ToDecimal(d.Deposit, 0);
+                          t4 = t4 + Converter.ToDecimal(d.Interest, 0);
+                          t5 = t5 + Converter.ToDecimal(d.ProfitAndLoss, 0);
+                          t6 = t6 + Converter.ToDecimal(d.NetProfit, 0);
                       }
                       model.OrderCount = t1.ToString();
                       if (orderType == (int)OrderType.Entrust)
