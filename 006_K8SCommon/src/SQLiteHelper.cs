@@ -72,8 +72,8 @@ namespace K8S.Common
             {
                 using (SQLiteConnection con = OpenConection())
                 {
-                    // The transaction variable stays set after disposal, so the catch may call
-                    // Rollback on a disposed transaction.
+                    // Leaving this using uncommitted (a statement failed) disposes the transaction,
+                    // which rolls it back.
                     using (transaction = con.BeginTransaction())
                     {
                         using (SQLiteCommand cmd = con.CreateCommand())
@@ -93,11 +93,6 @@ namespace K8S.Common
             }
             catch (Exception)
             {
-                if (transaction != null)
-                {
-                    // A rollback exception here escapes the method.
-                    transaction.Rollback();
-                }
                 return 0;
             }
         }

@@ -75,6 +75,8 @@ namespace K8S.Tests
             DataTable servers = SQLiteHelper.GetTable("select * from apiserver order by ServerType");
             Assert.Equal(new[] { "1", "2", "3" }, new[] { servers.Rows[0]["ServerType"] + "", servers.Rows[1]["ServerType"] + "", servers.Rows[2]["ServerType"] + "" });
             Assert.Null(SQLiteHelper.GetTable("select * from nosuchtable", null));
+            Assert.Equal(0, SQLiteHelper.ExecuteTransactNonQuery("delete from accountinfo where Account=@Account; insert into nosuchtable values (1)", new SQLiteParameter("@Account", account)));
+            Assert.Equal(1, Converter.ToInt(SQLiteHelper.ExecuteScalar("select count(*) from accountinfo where Account=@Account", new SQLiteParameter("@Account", account))));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using K8S.Common.SocketBase.Receiver;
 using K8S.Model;
 using K8S.Model.DataModel;
@@ -92,6 +93,30 @@ namespace K8S.Tests
             Assert.Empty(before);
             List<StockModel> after = Load("H4");
             Assert.NotSame(before, after);
+        }
+
+        [Fact]
+        public void ACheckPassWithNoServerToReconnectToStillWaitsForTheNextPass()
+        {
+            int passes = 0;
+            Action<bool> count = connected => Interlocked.Increment(ref passes);
+            List<IPEndPoint> servers = ReceiverManager.ServerList;
+            ReceiverBase silent = new ReceiverBase();
+            ReceiverManager.SetServerList(new List<IPEndPoint>());
+            ReceiverManager.AddReceiver(silent);
+            ReceiverManager.ServerDisconnected += count;
+            try
+            {
+                Assert.True(LiveServer.WaitUntil(() => passes > 0, 10000));
+                Thread.Sleep(1000);
+                Assert.True(passes < 10, passes + " passes in a second");
+            }
+            finally
+            {
+                ReceiverManager.ServerDisconnected -= count;
+                ReceiverManager.ReceiverList.Remove(silent);
+                ReceiverManager.SetServerList(servers);
+            }
         }
 
         [Fact]

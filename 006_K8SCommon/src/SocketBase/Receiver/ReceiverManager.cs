@@ -41,9 +41,11 @@ namespace K8S.Common.SocketBase.Receiver
       {
         try
         {
-          // Iterates the shared list while other threads may add to it; the resulting exception is
-          // swallowed and the pass retried.
-          foreach (ReceiverBase receiver in receiverList)
+          // Checks a copy of the shared list, taken under its lock, so that adds from other
+          // threads cannot break the pass.
+          ReceiverBase[] receivers;
+          lock (receiverList) receivers = receiverList.ToArray();
+          foreach (ReceiverBase receiver in receivers)
           {
             double var = (DateTime.Now - receiver.LastReceiveTime).TotalSeconds;
 
@@ -62,13 +64,12 @@ namespace K8S.Common.SocketBase.Receiver
             }
             else if (ServerDisconnected != null) ServerDisconnected(true);
           }
-          // Sleeps only after a full pass; an exception skips the sleep and the loop restarts at
-          // once.
-          Thread.Sleep(8000);
         }
         catch (Exception)
         {
         }
+        // Also after a pass that failed (no server to reconnect to), so the loop never spins.
+        Thread.Sleep(8000);
       }
     }
 
@@ -81,9 +82,12 @@ namespace K8S.Common.SocketBase.Receiver
       {
         enableAccept = value;
         //更改所有接收器接收模式
-        foreach (ReceiverBase receiver in receiverList)
+        lock (receiverList)
         {
-          receiver.AcceptData = value;
+          foreach (ReceiverBase receiver in receiverList)
+          {
+            receiver.AcceptData = value;
+          }
         }
       }
     }
@@ -115,7 +119,7 @@ namespace K8S.Common.SocketBase.Receiver
       if (receiver.Start(point))
       {
         receiver.AcceptData = enableAccept;
-        receiverList.Add(receiver);
+        lock (receiverList) receiverList.Add(receiver);
         return receiver;
       }
       return null;
@@ -128,7 +132,7 @@ namespace K8S.Common.SocketBase.Receiver
     public static void AddReceiver(ReceiverBase receiver)
     {
       // Does not apply EnableAccept, unlike NewInstance.
-      receiverList.Add(receiver);
+      lock (receiverList) receiverList.Add(receiver);
     }
 
     public static IPEndPoint GetRandomServer()
