@@ -117,10 +117,10 @@ namespace K8S.Model
                                     pInfo.LastClose = p.ProductM1.LastClose;
 
                                     //计算买卖价格
-                                    double tmpPrice = p.ProductM1.Close * pInfo.BaseNum;
+                                    double tmpPrice = Math.Round(p.ProductM1.Close * pInfo.BaseNum, pInfo.Scale);
                                     // Sell still holds the previous pass's price here, so this
-                                    // compares the new quote with the old one; an empty or
-                                    // unparsable Sell counts as 0.
+                                    // compares the new quote, rounded to Scale as Sell is, with
+                                    // the old one; an empty or unparsable Sell counts as 0.
                                     if (tmpPrice > Converter.ToDouble(pInfo.Sell, 0))
                                     {
                                         pInfo.ColorTrade = posBrush;
