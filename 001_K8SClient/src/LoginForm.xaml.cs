@@ -359,7 +359,7 @@ namespace K8S.Client
                     {
                         this.borderLogin.IsEnabled = true;
                         this.txtLogin.Text = "登  录";
-                        PopupManager.ShowDialog(jsonResult.Message, PopupStyle.Information, "警告");
+                        PopupManager.ShowDialog("登录失败，出现错误！", PopupStyle.Information, "警告");
                         SaveAccountInfo(account, "", DateTime.Now.ToString("yyyyMMddHHmmss"), accountType + "", false);
                     }
                 }

@@ -331,7 +331,7 @@ namespace K8S.Products
             if (border != null)
             {
                 if (SystemConfig.ClickCount == 0 
-                    || UserInfoProvider.User.AllowFlashTrade == "false")
+                    || UserInfoProvider.User.AllowFlashTrade != "true")
                 {
                     // Mouse.OverrideCursor is application-wide, so MouseLeave must clear it again.
                     Mouse.OverrideCursor = null;

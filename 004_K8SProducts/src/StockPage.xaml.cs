@@ -522,7 +522,7 @@ namespace K8S.Products
             {
                 // The cursor and tooltip mirror the same ClickCount and AllowFlashTrade rules that
                 // border_MouseLeftButtonDown applies.
-                if (SystemConfig.ClickCount == 0 || UserInfoProvider.User.AllowFlashTrade == "false")
+                if (SystemConfig.ClickCount == 0 || UserInfoProvider.User.AllowFlashTrade != "true")
                 {
                     Mouse.OverrideCursor = null;
                     td.ToolTip = "创建订单";
