@@ -14,7 +14,7 @@ namespace K8S.Base
     {
         #region access internal function
         public const int WM_SYSCOMMAND = 0x0112;
-        private const int CS_DropSHADOW = 0x00020000;
+        private const int CS_DROPSHADOW = 0x00020000;
         private const int GCL_STYLE = (-26);
 
         public const int SC_MOVE = 0xF012;
