@@ -15,13 +15,12 @@ namespace K8S.Controls
             InitializeComponent();
             foreach (DataGridColumn column in grid.Columns)
             {
-                DataGridColumn col = column;
                 CheckBox box = new CheckBox();
-                box.Content = "" + col.Header;
+                box.Content = "" + column.Header;
                 box.Margin = new Thickness(0, 4, 0, 4);
-                box.IsChecked = col.Visibility == Visibility.Visible;
-                box.Checked += (s, e) => col.Visibility = Visibility.Visible;
-                box.Unchecked += (s, e) => col.Visibility = Visibility.Collapsed;
+                box.IsChecked = column.Visibility == Visibility.Visible;
+                box.Checked += (s, e) => column.Visibility = Visibility.Visible;
+                box.Unchecked += (s, e) => column.Visibility = Visibility.Collapsed;
                 panel.Children.Add(box);
             }
             Owner = ConfirmDialog.ActiveWindow();

@@ -25,7 +25,7 @@ namespace K8S.Controls
     public int PageSize { get; } = 20;
 
     /// <summary>
-    /// 1-based; setting it shows the page in runCurrent and raises PageIndexChanged.
+    /// 1-based; setting it shows the page in cbPageIndex and raises PageIndexChanged.
     /// </summary>
     public int PageIndex
     {
@@ -53,33 +53,33 @@ namespace K8S.Controls
 
     public Pager()
     {
-      // Loads Pager.xaml; the runCurrent and runTotal fields stay null until this runs.
+      // Loads Pager.xaml; the cbPageIndex and cbPageCount fields stay null until this runs.
       this.InitializeComponent();
     }
 
-    // runCurrent lists every page and selects the current one; runTotal only shows the count.
+    // cbPageIndex lists every page and selects the current one; cbPageCount only shows the count.
     private void Fill()
     {
       filling = true;
-      runCurrent.Items.Clear();
+      cbPageIndex.Items.Clear();
       for (int i = 1; i <= pageCount; i++)
       {
-        runCurrent.Items.Add(i);
+        cbPageIndex.Items.Add(i);
       }
-      runCurrent.SelectedItem = pageIndex;
-      runTotal.Items.Clear();
-      runTotal.Items.Add(pageCount);
-      runTotal.SelectedIndex = 0;
+      cbPageIndex.SelectedItem = pageIndex;
+      cbPageCount.Items.Clear();
+      cbPageCount.Items.Add(pageCount);
+      cbPageCount.SelectedIndex = 0;
       filling = false;
     }
 
-    private void runCurrent_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void cbPageIndex_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-      if (filling || runCurrent.SelectedItem == null || (int)runCurrent.SelectedItem == pageIndex)
+      if (filling || cbPageIndex.SelectedItem == null || (int)cbPageIndex.SelectedItem == pageIndex)
       {
         return;
       }
-      PageIndex = (int)runCurrent.SelectedItem;
+      PageIndex = (int)cbPageIndex.SelectedItem;
     }
   }
 }
