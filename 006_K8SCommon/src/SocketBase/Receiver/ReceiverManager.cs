@@ -47,9 +47,9 @@ namespace K8S.Common.SocketBase.Receiver
           lock (receiverList) receivers = receiverList.ToArray();
           foreach (ReceiverBase receiver in receivers)
           {
-            double var = (DateTime.Now - receiver.LastReceiveTime).TotalSeconds;
+            double idleSeconds = (DateTime.Now - receiver.LastReceiveTime).TotalSeconds;
 
-            if (var >= MAX_DISCONNECT_INTERVAL)
+            if (idleSeconds >= MAX_DISCONNECT_INTERVAL)
             {
               //尝试重新连接
               IPEndPoint point = GetRandomServer();
@@ -57,7 +57,7 @@ namespace K8S.Common.SocketBase.Receiver
             }
             // Fires once per receiver per pass, so with several receivers false and true can
             // alternate within one pass.
-            if (var >= WarningValue)
+            if (idleSeconds >= WarningValue)
             {
               //触发警告事件
               if (ServerDisconnected != null) ServerDisconnected(false);
