@@ -66,15 +66,13 @@ namespace K8S.Common
         /// <returns>受影响行数，异常返回值为0</returns>
         public static int ExecuteTransactNonQuery(string commandText, params SQLiteParameter[] paras)
         {
-            int returnValue = 0;
-            SQLiteTransaction transaction = null;
             try
             {
                 using (SQLiteConnection con = OpenConection())
                 {
                     // Leaving this using uncommitted (a statement failed) disposes the transaction,
                     // which rolls it back.
-                    using (transaction = con.BeginTransaction())
+                    using (SQLiteTransaction transaction = con.BeginTransaction())
                     {
                         using (SQLiteCommand cmd = con.CreateCommand())
                         {
@@ -83,7 +81,7 @@ namespace K8S.Common
                             {
                                 cmd.Parameters.AddRange(paras);
                             }
-                            returnValue = cmd.ExecuteNonQuery();
+                            int returnValue = cmd.ExecuteNonQuery();
                             transaction.Commit();
                             con.Close();
                             return returnValue;
