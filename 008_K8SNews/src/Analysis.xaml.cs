@@ -67,16 +67,16 @@ namespace K8S.News
         {
             // A double-click on empty space or on the scrollbar leaves SelectedItem null, so
             // nothing opens.
-            if (this.announceList.SelectedItem != null)
+            if (this.analysisList.SelectedItem != null)
             {
-                var model = this.announceList.SelectedItem as DataItem;
+                var model = this.analysisList.SelectedItem as DataItem;
 
                 if (model != null)
                 {
                     // The dialog gets the whole current list as well as the chosen entry, so it
                     // can move between entries; ItemsSource is always assigned a List<DataItem>,
                     // so the cast holds.
-                    DetailWindow win = new DetailWindow(NewsType.Analysis, this.announceList.ItemsSource as List<DataItem>, model);
+                    DetailWindow win = new DetailWindow(NewsType.Analysis, this.analysisList.ItemsSource as List<DataItem>, model);
                     win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     // Owning the dialog with the main window makes CenterOwner center it on that
                     // window and keeps it in front while it is modal.
@@ -111,7 +111,7 @@ namespace K8S.News
             }
 
             //直接使用内存中数据 
-            this.announceList.ItemsSource = NewsInfoProvider.NewsList[NewsType.Analysis.ToString()];
+            this.analysisList.ItemsSource = NewsInfoProvider.NewsList[NewsType.Analysis.ToString()];
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace K8S.News
                                     }
 
                                     //插入到列表中 
-                                    this.announceList.ItemsSource = list;
+                                    this.analysisList.ItemsSource = list;
                                 }
                             }
                         }
