@@ -134,12 +134,12 @@ namespace K8S.News
                         try
                         {
                             string str = Encoding.UTF8.GetString(e.Result);
-                            Common.JsonResult rsuslt = Common.JsonHelper.DeserializeResult(str, Common.InterfaceType.API);
+                            Common.JsonResult result = Common.JsonHelper.DeserializeResult(str, Common.InterfaceType.API);
 
                             // Success is compared as the string "true", not as a boolean.
-                            if (rsuslt != null && rsuslt.Success == "true")
+                            if (result != null && result.Success == "true")
                             {
-                                JToken token = rsuslt.Content;
+                                JToken token = result.Content;
                                 // A successful reply with no content leaves the list and the cache
                                 // unchanged.
                                 if (token == null) return;

@@ -125,11 +125,11 @@ namespace K8S.News
                         try
                         {
                             string str = Encoding.UTF8.GetString(e.Result);
-                            Common.JsonResult rsuslt = Common.JsonHelper.DeserializeResult(str, Common.InterfaceType.API);
+                            Common.JsonResult result = Common.JsonHelper.DeserializeResult(str, Common.InterfaceType.API);
 
-                            if (rsuslt != null && rsuslt.Success == "true")
+                            if (result != null && result.Success == "true")
                             {
-                                JToken token = rsuslt.Content;
+                                JToken token = result.Content;
                                 // A successful reply with no content leaves everything as it was.
                                 if (token == null) return;
 
