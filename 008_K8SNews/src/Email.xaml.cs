@@ -123,8 +123,7 @@ namespace K8S.News
 
                         try
                         {
-                            string str = Encoding.UTF8.GetString(e.Result);
-                            Common.JsonResult result = Common.JsonHelper.DeserializeResult(str, Common.InterfaceType.API);
+                            Common.JsonResult result = Common.JsonHelper.DeserializeResult(Encoding.UTF8.GetString(e.Result), Common.InterfaceType.API);
 
                             if (result != null && result.Success == "true")
                             {
