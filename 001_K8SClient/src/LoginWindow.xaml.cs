@@ -49,11 +49,11 @@ namespace K8S.Client
                     user.Name = string.Concat(content["Name"]);
                     user.Token = string.Concat(content["Token"]);
                     user.ID = 2;
-                    string str2 = string.Concat(content["TableName"]);
+                    string tableName = string.Concat(content["TableName"]);
                     // When TableName is empty, nothing is started and the login button comes back.
-                    if (!string.IsNullOrEmpty(str2))
+                    if (!string.IsNullOrEmpty(tableName))
                     {
-                        string[] productCodes = str2.Split(new char[] { ',' });
+                        string[] productCodes = tableName.Split(new char[] { ',' });
                         if ((productCodes != null) && (productCodes.Length > 0))
                         {
                             this.InitializeProducts(productCodes);
@@ -91,14 +91,14 @@ namespace K8S.Client
 
         private void InitializeProducts(string[] productCodes)
         {
-            foreach (string str in productCodes)
+            foreach (string code in productCodes)
             {
                 // Empty entries, as from "A,,B" or a trailing comma, are ignored.
-                if (!string.IsNullOrEmpty(str))
+                if (!string.IsNullOrEmpty(code))
                 {
                     // Codes are upper-cased and trimmed, so " ab" and "AB" share one cache entry;
                     // repeats are skipped instead of throwing on Add.
-                    string key = str.ToUpper().Trim();
+                    string key = code.ToUpper().Trim();
                     if (!KLineDataProvider.Cache.ContainsKey(key))
                     {
                         KLineDataProvider.Cache.Add(key, new Product(key));
