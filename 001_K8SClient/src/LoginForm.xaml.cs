@@ -313,10 +313,10 @@ namespace K8S.Client
                                 string tableName = content["TableName"] + "";
                                 if (!string.IsNullOrEmpty(tableName))
                                 {
-                                    var strs = tableName.Split(',');
-                                    if (strs != null && strs.Length > 0)
+                                    var productCodes = tableName.Split(',');
+                                    if (productCodes != null && productCodes.Length > 0)
                                     {
-                                        InitializeProducts(strs);
+                                        InitializeProducts(productCodes);
                                         UserInfoProvider.Start();
                                         ProductInfoProvider.Start();
                                         KLineDataProvider.Start();
