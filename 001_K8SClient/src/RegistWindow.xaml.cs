@@ -176,11 +176,11 @@ namespace K8S.Client
                         {
                             if (jr.Success == "true")
                             {
-                                var o = jr.Content;
-                                if (o != null)
+                                var content = jr.Content;
+                                if (content != null)
                                 {
                                     borderRegist.IsEnabled = true;
-                                    string account = o["Account"] + "";
+                                    string account = content["Account"] + "";
                                     string time = DateTime.Now.ToString("yyyyMMddHHmmss");
                                     string newPWD = EncryptHelper.Protect(pwd2);//为当前 Windows 用户加密
                                     SaveAccountInfo(account, newPWD, time,"0",true);
@@ -190,8 +190,8 @@ namespace K8S.Client
                                     if (r == true && r.HasValue)
                                     {
                                         LoginForm loginForm = new LoginForm();
-                                        bool? result1 = loginForm.ShowDialog();
-                                        if (result1 == true && result1.HasValue)
+                                        bool? loginResult = loginForm.ShowDialog();
+                                        if (loginResult == true && loginResult.HasValue)
                                         {
                                             SetupWindow setupWindow = new SetupWindow();
                                             setupWindow.ShowDialog();
@@ -260,8 +260,8 @@ namespace K8S.Client
         private void SaveAccountInfo(string account, string pwd, string time, string accountType, bool success)
         {
             string sql = "select count(*) from accountinfo where Account=@Account";
-            object obj = SQLiteHelper.ExecuteScalar(sql, new SQLiteParameter[] { new SQLiteParameter("@Account", account) });
-            if (obj + "" == "0" && success != false)//如果该账户不存在
+            object count = SQLiteHelper.ExecuteScalar(sql, new SQLiteParameter[] { new SQLiteParameter("@Account", account) });
+            if (count + "" == "0" && success != false)//如果该账户不存在
                 sql = "insert into accountinfo (Account,Token,LastLogin,AccountType) values (@Account,@Token,@LastLogin,@AccountType)";
             else
                 sql = "update accountinfo set Account=@Account,Token=@Token,LastLogin=@LastLogin,AccountType=@AccountType where account=@Account";
