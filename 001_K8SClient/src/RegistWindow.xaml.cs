@@ -241,7 +241,6 @@ namespace K8S.Client
                     if (r["ServerType"] + "" == "3")
                     {
                         si = new ServerInfo();
-                        si = new ServerInfo();
                         si.IP = r["IP"] + "";
                         si.Port = Converter.ToInt(r["Port"], 0);
                         si.Name = r["Name"] + "";
