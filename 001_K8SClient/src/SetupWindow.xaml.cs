@@ -53,7 +53,7 @@ namespace K8S.Client
         private DispatcherTimer timer = new DispatcherTimer();
         void timer_Tick(object sender, EventArgs e)
         {
-            if (this.process.Width >= this.Width && loadComplete)
+            if (this.borderProgress.Width >= this.Width && loadComplete)
             {
                 timer.Stop();
                 this.DialogResult = false;
@@ -62,38 +62,38 @@ namespace K8S.Client
                 System.Threading.Thread.Sleep(200);
             }
             else
-                this.Dispatcher.Invoke(new Action(() => { this.process.Width += 5; }));
+                this.Dispatcher.Invoke(new Action(() => { this.borderProgress.Width += 5; }));
         }
 
         private void LoadResources()
         {
             //加载光标图像
-            this.Dispatcher.Invoke(new Action(() => { this.txt.Text = "加载光标资源..."; LoadCursors(); }));
+            this.Dispatcher.Invoke(new Action(() => { this.txtStatus.Text = "加载光标资源..."; LoadCursors(); }));
             System.Threading.Thread.Sleep(200);
 
-            this.Dispatcher.Invoke(new Action(() => { this.txt.Text = "加载应用程序主窗口..."; CreateMainWindow(); }));
+            this.Dispatcher.Invoke(new Action(() => { this.txtStatus.Text = "加载应用程序主窗口..."; CreateMainWindow(); }));
             System.Threading.Thread.Sleep(200);
 
-            this.Dispatcher.Invoke(new Action(() => { this.txt.Text = "加载系统参数..."; LoadSystemPreferences(); }));
+            this.Dispatcher.Invoke(new Action(() => { this.txtStatus.Text = "加载系统参数..."; LoadSystemPreferences(); }));
             System.Threading.Thread.Sleep(200);
 
-            this.Dispatcher.Invoke(new Action(() => { this.txt.Text = "加载K线模板..."; LoadChartPreference(); }));
+            this.Dispatcher.Invoke(new Action(() => { this.txtStatus.Text = "加载K线模板..."; LoadChartPreference(); }));
             System.Threading.Thread.Sleep(200);
 
-            this.Dispatcher.Invoke(new Action(() => { this.txt.Text = "加载订单数据..."; MarketOrderInfoProvider.Start(); }));
+            this.Dispatcher.Invoke(new Action(() => { this.txtStatus.Text = "加载订单数据..."; MarketOrderInfoProvider.Start(); }));
             System.Threading.Thread.Sleep(200);
 
-            this.Dispatcher.Invoke(new Action(() => { this.txt.Text = "加载系统模块..."; LoadModules(); }));
+            this.Dispatcher.Invoke(new Action(() => { this.txtStatus.Text = "加载系统模块..."; LoadModules(); }));
             System.Threading.Thread.Sleep(200);
 
-            this.Dispatcher.Invoke(new Action(() => { this.txt.Text = "加载皮肤..."; LoadSkin(); }));
+            this.Dispatcher.Invoke(new Action(() => { this.txtStatus.Text = "加载皮肤..."; LoadSkin(); }));
             System.Threading.Thread.Sleep(200);
 
             if (ProductInfoProvider.ProductList.Count > 0)
             {
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    this.txt.Text = "加载K线数据...";
+                    this.txtStatus.Text = "加载K线数据...";
                     StockPage.AddStock(ProductInfoProvider.ProductList[0]);
                 }));
             }
