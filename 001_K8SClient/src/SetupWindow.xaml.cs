@@ -214,12 +214,12 @@ namespace K8S.Client
             if (worker != null) worker.Dispose();
         }
 
-        private System.Drawing.Color ColorFromHtml(object obj, System.Drawing.Color defaultColor)
+        private System.Drawing.Color ColorFromHtml(object value, System.Drawing.Color defaultColor)
         {
-            if (obj == null) return defaultColor;
+            if (value == null) return defaultColor;
             try
             {
-                return System.Drawing.ColorTranslator.FromHtml(obj.ToString());
+                return System.Drawing.ColorTranslator.FromHtml(value.ToString());
             }
             catch
             {
