@@ -16,13 +16,13 @@ namespace K8S.Common
         /// Returns null on failure, so callers' using blocks hit a null reference that their catch
         /// turns into the error value.
         /// </summary>
-        public static SQLiteConnection OpenConection()
+        public static SQLiteConnection OpenConnection()
         {
             try
             {
-                SQLiteConnection conection = new SQLiteConnection(connStr);
-                conection.Open();
-                return conection;
+                SQLiteConnection connection = new SQLiteConnection(connStr);
+                connection.Open();
+                return connection;
             }
             catch (Exception)
             {
@@ -39,7 +39,7 @@ namespace K8S.Common
         {
             try
             {
-                using (SQLiteConnection conn = OpenConection())
+                using (SQLiteConnection conn = OpenConnection())
                 {
                     SQLiteCommand cmd = conn.CreateCommand();
                     cmd.CommandText = commandText;
@@ -68,7 +68,7 @@ namespace K8S.Common
         {
             try
             {
-                using (SQLiteConnection con = OpenConection())
+                using (SQLiteConnection con = OpenConnection())
                 {
                     // Leaving this using uncommitted (a statement failed) disposes the transaction,
                     // which rolls it back.
@@ -104,7 +104,7 @@ namespace K8S.Common
         {
             try
             {
-                using (SQLiteConnection conn = OpenConection())
+                using (SQLiteConnection conn = OpenConnection())
                 {
                     SQLiteCommand cmd = conn.CreateCommand();
                     cmd.CommandText = commandText;
@@ -133,7 +133,7 @@ namespace K8S.Common
         {
             try
             {
-                using (SQLiteConnection conn = OpenConection())
+                using (SQLiteConnection conn = OpenConnection())
                 {
                     SQLiteCommand cmd = conn.CreateCommand();
                     cmd.CommandText = commandText;
