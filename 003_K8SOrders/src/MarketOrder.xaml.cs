@@ -555,10 +555,10 @@ namespace K8S.Orders
                        return;
                    }
 
-                   JsonResult jsonAccount = JsonHelper.DeserializeResult(result, InterfaceType.API);
-                   if (jsonAccount != null)
+                   JsonResult jsonResult = JsonHelper.DeserializeResult(result, InterfaceType.API);
+                   if (jsonResult != null)
                    {
-                       if (jsonAccount.Success == "true")
+                       if (jsonResult.Success == "true")
                        {
                            PopupManager.ShowDialog("订单创建成功！", PopupStyle.Success, "成功");
                            // On success the host window is closed when one has been set. The
@@ -572,7 +572,7 @@ namespace K8S.Orders
                        {
                            borderBuy.IsEnabled = true;
                            borderSell.IsEnabled = true;
-                           PopupManager.ShowDialog(jsonAccount.Message, PopupStyle.Warning, "警告");
+                           PopupManager.ShowDialog(jsonResult.Message, PopupStyle.Warning, "警告");
                        }
                    }
                    else
@@ -587,8 +587,8 @@ namespace K8S.Orders
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            string script = (sender as TextBlock).Tag.ToString();
-            if (script == "info")
+            string tag = (sender as TextBlock).Tag.ToString();
+            if (tag == "info")
             {
                 ProductInfo product = this.DataContext as ProductInfo;
                 if (product == null)
