@@ -95,8 +95,8 @@ namespace K8S.Orders
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // The Tag is set in XAML, so it is never null for the "详情" block.
-            string hoverString = (sender as TextBlock).Tag.ToString();
-            if (hoverString == "info")
+            string tag = (sender as TextBlock).Tag.ToString();
+            if (tag == "info")
             {
                 // The selected product is kept in DataContext, and every handler reads it from
                 // there.
@@ -175,10 +175,10 @@ namespace K8S.Orders
         /// </summary>
         private void NumericUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<decimal> e)
         {
-            bool errNum = true;
-            bool errPriceNum = true;
-            bool errLossNum = true;
-            bool errProfitNum = true;
+            bool countValid = true;
+            bool priceValid = true;
+            bool lossValid = true;
+            bool profitValid = true;
 
             ProductInfo product = this.DataContext as ProductInfo;
             if (product == null)
@@ -188,8 +188,8 @@ namespace K8S.Orders
 
             // The committed Value is checked here. NumericUpDown_KeyUp checks ContentText instead,
             // so text still being typed is caught before it is committed.
-            errNum = TestNumber(scale, numOrderCount.Value.ToString(), volMax, volMin);
-            if (!errNum)
+            countValid = TestNumber(scale, numOrderCount.Value.ToString(), volMax, volMin);
+            if (!countValid)
             {
                 (numOrderCount.Parent as Border).Background = invalidBrush;
             }
@@ -198,8 +198,8 @@ namespace K8S.Orders
                 (numOrderCount.Parent as Border).Background = validBrush;
             }
 
-            errPriceNum = TestNumber(scale, numEntrustPrice.Value.ToString(), priceMax, priceMin);
-            if (!errPriceNum)
+            priceValid = TestNumber(scale, numEntrustPrice.Value.ToString(), priceMax, priceMin);
+            if (!priceValid)
             {
                 (numEntrustPrice.Parent as Border).Background = invalidBrush;
             }
@@ -212,8 +212,8 @@ namespace K8S.Orders
             // submission.
             if (cbLoss.IsChecked == true)
             {
-                errLossNum = TestNumber(scale, numLoss.Value.ToString(), lossMax, lossMin);
-                if (!errLossNum)
+                lossValid = TestNumber(scale, numLoss.Value.ToString(), lossMax, lossMin);
+                if (!lossValid)
                 {
                     (numLoss.Parent as Border).Background = invalidBrush;
                     txtLoss.Text = "";
@@ -221,7 +221,7 @@ namespace K8S.Orders
                 else
                 {
                     (numLoss.Parent as Border).Background = validBrush;
-                    if (errNum)
+                    if (countValid)
                     {
                         if (product != null)
                         {
@@ -239,8 +239,8 @@ namespace K8S.Orders
             }
             if (cbProfit.IsChecked == true)
             {
-                errProfitNum = TestNumber(scale, numProfit.Value.ToString(), profitMax, profitMin);
-                if (!errProfitNum)
+                profitValid = TestNumber(scale, numProfit.Value.ToString(), profitMax, profitMin);
+                if (!profitValid)
                 {
                     (numProfit.Parent as Border).Background = invalidBrush;
                     txtProfit.Text = "";
@@ -248,7 +248,7 @@ namespace K8S.Orders
                 else
                 {
                     (numProfit.Parent as Border).Background = validBrush;
-                    if (errNum)
+                    if (countValid)
                     {
                         if (product != null)
                         {
@@ -264,7 +264,7 @@ namespace K8S.Orders
 
             // Tradability is checked again because the product's IsBuy flag can change after the
             // product was bound.
-            if (!errNum || !errPriceNum || !errLossNum || !errProfitNum || product.IsBuy != "true")
+            if (!countValid || !priceValid || !lossValid || !profitValid || product.IsBuy != "true")
             {
                 borderSubmit.IsEnabled = false;
                 borderSubmitErr.Visibility = Visibility.Visible;
@@ -282,10 +282,10 @@ namespace K8S.Orders
         /// </summary>
         private void NumericUpDown_KeyUp(object sender, KeyEventArgs e)
         {
-            bool errNum = true;
-            bool errPriceNum = true;
-            bool errLossNum = true;
-            bool errProfitNum = true;
+            bool countValid = true;
+            bool priceValid = true;
+            bool lossValid = true;
+            bool profitValid = true;
 
             ProductInfo product = this.DataContext as ProductInfo;
             if (product == null)
@@ -293,8 +293,8 @@ namespace K8S.Orders
                 return;
             }
 
-            errNum = TestNumber(scale, numOrderCount.ContentText, volMax, volMin);
-            if (!errNum)
+            countValid = TestNumber(scale, numOrderCount.ContentText, volMax, volMin);
+            if (!countValid)
             {
                 (numOrderCount.Parent as Border).Background = invalidBrush;
             }
@@ -303,8 +303,8 @@ namespace K8S.Orders
                 (numOrderCount.Parent as Border).Background = validBrush;
             }
 
-            errPriceNum = TestNumber(scale, numEntrustPrice.ContentText, priceMax, priceMin);
-            if (!errPriceNum)
+            priceValid = TestNumber(scale, numEntrustPrice.ContentText, priceMax, priceMin);
+            if (!priceValid)
             {
                 (numEntrustPrice.Parent as Border).Background = invalidBrush;
             }
@@ -315,8 +315,8 @@ namespace K8S.Orders
 
             if (cbLoss.IsChecked == true)
             {
-                errLossNum = TestNumber(scale, numLoss.ContentText, lossMax, lossMin);
-                if (!errLossNum)
+                lossValid = TestNumber(scale, numLoss.ContentText, lossMax, lossMin);
+                if (!lossValid)
                 {
                     (numLoss.Parent as Border).Background = invalidBrush;
                     txtLoss.Text = "";
@@ -324,7 +324,7 @@ namespace K8S.Orders
                 else
                 {
                     (numLoss.Parent as Border).Background = validBrush;
-                    if (errNum)
+                    if (countValid)
                     {
                         if (product != null)
                         {
@@ -340,8 +340,8 @@ namespace K8S.Orders
             }
             if (cbProfit.IsChecked == true)
             {
-                errProfitNum = TestNumber(scale, numProfit.ContentText, profitMax, profitMin);
-                if (!errProfitNum)
+                profitValid = TestNumber(scale, numProfit.ContentText, profitMax, profitMin);
+                if (!profitValid)
                 {
                     (numProfit.Parent as Border).Background = invalidBrush;
                     txtProfit.Text = "";
@@ -349,7 +349,7 @@ namespace K8S.Orders
                 else
                 {
                     (numProfit.Parent as Border).Background = validBrush;
-                    if (errNum)
+                    if (countValid)
                     {
                         if (product != null)
                         {
@@ -363,7 +363,7 @@ namespace K8S.Orders
                 }
             }
 
-            if (!errNum || !errPriceNum || !errLossNum || !errProfitNum || product.IsBuy !="true")
+            if (!countValid || !priceValid || !lossValid || !profitValid || product.IsBuy !="true")
             {
                 borderSubmit.IsEnabled = false;
                 borderSubmitErr.Visibility = Visibility.Visible;
@@ -610,7 +610,7 @@ namespace K8S.Orders
             }
 
             int dealType = 0;
-            decimal orderBlot = numOrderCount.Value;
+            decimal orderCount = numOrderCount.Value;
             // The quote time is sent with the order in this fixed text format.
             string lastReceiveTime = product.LastReceiveTime.ToString("yyyy-MM-dd HH:mm:ss");
             decimal entrustPrice = numEntrustPrice.Value;
@@ -654,7 +654,7 @@ namespace K8S.Orders
                 f3 = UserInfoProvider.User.ID,
                 f4 = product.ProductId,
                 f5 = dealType,
-                f6 = orderBlot,
+                f6 = orderCount,
                 f16 = entrustPrice,
                 f7 = stopWinExchangeRatio,
                 f8 = stopLossExchangeRatio,
