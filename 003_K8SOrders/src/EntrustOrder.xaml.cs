@@ -621,7 +621,6 @@ namespace K8S.Orders
             decimal stopWinExchangeRatio = 0;
             decimal stopLossExchangeRatio = 0;
             int entrustPriceType = cbEntrustType.SelectedIndex;
-            decimal totalMargin = Converter.ToDecimal(product.Fixedly);
 
             // Types 0 and 2 buy (dealType 1), so the profit and loss offsets are added to the
             // price. For example, price 100 with profit 2 and loss -3 gives 102 and 97. Types 1
