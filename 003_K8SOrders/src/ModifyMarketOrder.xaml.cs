@@ -83,23 +83,23 @@ namespace K8S.Orders
                 borderProfit.Visibility = Visibility.Collapsed;
 
 
-                decimal mv = Converter.ToDecimal(order.ProfitPrice);
+                decimal profitPrice = Converter.ToDecimal(order.ProfitPrice);
 
                 decimal point;
                 if (order.Deal == "买")
                 {
-                    point = mv - openPrice;
+                    point = profitPrice - openPrice;
                     txtProPoint.Text = point + "";
                     txtProfit.Text = (float)point * Converter.ToFloat(order.ContractNumber) * Converter.ToFloat(order.OrderCount) + "";
                 }
                 else
                 {
-                    point = openPrice - mv;
+                    point = openPrice - profitPrice;
                     txtProPoint.Text = point + "";
                     txtProfit.Text = (float)point * Converter.ToFloat(order.ContractNumber) * Converter.ToFloat(order.OrderCount) + "";
                 }
 
-                numProfit.Value = mv;
+                numProfit.Value = profitPrice;
             }
 
             if (order.IsLoss == "true")
@@ -108,23 +108,23 @@ namespace K8S.Orders
                 borderLoss.Visibility = Visibility.Collapsed;
 
 
-                 decimal mv = Converter.ToDecimal(order.LossPrice);
+                 decimal lossPrice = Converter.ToDecimal(order.LossPrice);
 
                  decimal point;
                 if (order.Deal == "买")
                 {
-                    point = mv - openPrice;
+                    point = lossPrice - openPrice;
                     txtLossPoint.Text = point + "";
                     txtLoss.Text = (float)point * Converter.ToFloat(order.ContractNumber) * Converter.ToFloat(order.OrderCount) + "";
                 }
                 else
                 {
-                    point = openPrice - mv;
+                    point = openPrice - lossPrice;
                     txtLossPoint.Text = point + "";
                     txtLoss.Text = (float)point * Converter.ToFloat(order.ContractNumber) * Converter.ToFloat(order.OrderCount) + "";
                 }
 
-                numLoss.Value = mv;
+                numLoss.Value = lossPrice;
             }
         }
 
