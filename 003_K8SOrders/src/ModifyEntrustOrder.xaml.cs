@@ -199,7 +199,7 @@ namespace K8S.Orders
         {
             if (string.IsNullOrEmpty(str)) return false;
             decimal dec;
-            bool flag;
+            bool valid;
             if (str.Contains("."))
             {
                 string frac = str.Substring(str.IndexOf('.') + 1);
@@ -222,11 +222,11 @@ namespace K8S.Orders
                 try
                 {
                     dec = Decimal.Parse(str);
-                    flag = dec >= min && dec <= max;
+                    valid = dec >= min && dec <= max;
                 }
                 catch (Exception)
                 {
-                    flag = false;
+                    valid = false;
                 }
             }
             else
@@ -234,14 +234,14 @@ namespace K8S.Orders
                 try
                 {
                     dec = Decimal.Parse(str);
-                    flag = dec >= min && dec <= max;
+                    valid = dec >= min && dec <= max;
                 }
                 catch
                 {
-                    flag = false;
+                    valid = false;
                 }
             }
-            return flag;
+            return valid;
         }
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
