@@ -275,7 +275,6 @@ namespace K8S.Orders
         {
             EntrustOrderInfo order = this.DataContext as EntrustOrderInfo;
             if (order == null) return;
-            string deal = order.Deal;
             bool testL = true;
             if (cbLoss.IsChecked == true)
             {
@@ -361,7 +360,6 @@ namespace K8S.Orders
         {
             EntrustOrderInfo order = this.DataContext as EntrustOrderInfo;
             if (order == null) return;
-            string deal = order.Deal;
             bool testL = true;
             if (cbLoss.IsChecked == true)
             {
