@@ -141,15 +141,13 @@ namespace K8S.Orders
             {
                 cbProfit.IsChecked = true;
                 this.borderProfit.Visibility = Visibility.Collapsed;
-                decimal profitPrice = Converter.ToDecimal(order.ProfitPrice, 0);
-                numProfit.Value = profitPrice;
+                numProfit.Value = Converter.ToDecimal(order.ProfitPrice, 0);
             }
             if (order.IsLoss == "true")
             {
                 cbLoss.IsChecked = true;
                 this.borderLoss.Visibility = Visibility.Collapsed;
-                decimal lossPrice = Converter.ToDecimal(order.LossPrice, 0);
-                numLoss.Value = lossPrice;
+                numLoss.Value = Converter.ToDecimal(order.LossPrice, 0);
             }
         }
 
