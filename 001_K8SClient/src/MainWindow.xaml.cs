@@ -149,8 +149,8 @@ namespace K8S.Client
 		{
 			try
 			{
-				item22.IsChecked = false;
-				item23.IsChecked = false;
+				itemSkinBlack.IsChecked = false;
+				itemSkinBlue.IsChecked = false;
 				// Index 0 of the merged dictionaries is the skin dictionary, so at least one
 				// merged dictionary must exist. The URI is built from the skin name, e.g. "Blue"
 				// gives Themes/BlueSkin.xaml. Any failure here is swallowed and the check marks
@@ -174,11 +174,11 @@ namespace K8S.Client
 				// Both skin items were unchecked above, so only the active skin ends up checked.
 				if (SystemConfig.Skin == "Black")
 				{
-					item22.IsChecked = true;
+					itemSkinBlack.IsChecked = true;
 				}
 				else if (SystemConfig.Skin == "Blue")
 				{
-					item23.IsChecked = true;
+					itemSkinBlue.IsChecked = true;
 				}
 			}
 			catch
@@ -197,9 +197,9 @@ namespace K8S.Client
 				this.columnLeft.Width = new GridLength(340);
 				blockLayout.ToolTip = "分析图表交易模式";
 				dmNews.Visibility = Visibility.Visible;
-				item16.IsChecked = true;
-				item17.IsChecked = false;
-				item18.IsChecked = false;
+				itemLayoutAnalysis.IsChecked = true;
+				itemLayoutChart.IsChecked = false;
+				itemLayoutChartTrade.IsChecked = false;
 			}
 			else if (SystemConfig.Layout == 2)
 			{
@@ -207,9 +207,9 @@ namespace K8S.Client
 				this.columnLeft.Width = new GridLength(0);
 				dmNews.Visibility = Visibility.Collapsed;
 				blockLayout.ToolTip = ("图表模式");
-				item16.IsChecked = false;
-				item17.IsChecked = true;
-				item18.IsChecked = false;
+				itemLayoutAnalysis.IsChecked = false;
+				itemLayoutChart.IsChecked = true;
+				itemLayoutChartTrade.IsChecked = false;
 			}
 			else if (SystemConfig.Layout == 3)
 			{
@@ -217,9 +217,9 @@ namespace K8S.Client
 				this.columnLeft.Width = new GridLength(0);
 				dmNews.Visibility = Visibility.Collapsed;
 				blockLayout.ToolTip = ("图表交易模式");
-				item16.IsChecked = false;
-				item17.IsChecked = false;
-				item18.IsChecked = true;
+				itemLayoutAnalysis.IsChecked = false;
+				itemLayoutChart.IsChecked = false;
+				itemLayoutChartTrade.IsChecked = true;
 			}
 
 			// Keys are BrushLayout1 to BrushLayout3; a Layout outside that range has no brush and
@@ -315,15 +315,15 @@ namespace K8S.Client
 		/// </summary>
 		public void InitializeUIElements()
 		{
-			UIElements.ItemProductList = this.item1;
-			UIElements.ItemAnnounce = this.item2;
-			UIElements.ItemEmail = this.item3;
-			UIElements.ItemAnalysis = this.item4;
-			UIElements.ItemNews = this.item5;
-			UIElements.ItemMarketOrder = this.item6;
-			UIElements.ItemEnOrder = this.item7;
-			UIElements.ItemHistoryOrder = this.item8;
-			UIElements.ItemOrderStatistics = this.item9;
+			UIElements.ItemProductList = this.itemProductList;
+			UIElements.ItemAnnounce = this.itemAnnounce;
+			UIElements.ItemEmail = this.itemEmail;
+			UIElements.ItemAnalysis = this.itemAnalysis;
+			UIElements.ItemNews = this.itemNews;
+			UIElements.ItemMarketOrder = this.itemMarketOrder;
+			UIElements.ItemEnOrder = this.itemEntrustOrder;
+			UIElements.ItemHistoryOrder = this.itemHistoryOrder;
+			UIElements.ItemOrderStatistics = this.itemOrderStatistics;
 			// The chart pane is exposed so other modules can add chart documents to it.
 			UIElements.StockPanel = paneKLine;
 		}
@@ -591,8 +591,8 @@ namespace K8S.Client
 				string res = "BrushWindow" + this.WindowState;
 				blockWidnow.Background = (ImageBrush)(this.FindResource(res) as ImageBrush);
 				blockWidnow.ToolTip = "窗口模式";
-				item19.IsChecked = false;
-				item20.IsChecked = true;
+				itemFullScreen.IsChecked = false;
+				itemWindowMode.IsChecked = true;
 			}
 			else
 			{
@@ -601,8 +601,8 @@ namespace K8S.Client
 				string res = "BrushWindow" + this.WindowState;
 				blockWidnow.Background = (ImageBrush)(this.FindResource(res) as ImageBrush);
 				blockWidnow.ToolTip = "全屏模式";
-				item19.IsChecked = true;
-				item20.IsChecked = false;
+				itemFullScreen.IsChecked = true;
+				itemWindowMode.IsChecked = false;
 			}
 		}
 
@@ -622,17 +622,17 @@ namespace K8S.Client
 
 			if (SystemConfig.ClickCount == 0)
 			{
-				this.item12.IsChecked = true;
+				this.itemDisableClick.IsChecked = true;
 				blockTrade.ToolTip = "禁止闪电交易";
 			}
 			else if (SystemConfig.ClickCount == 1)
 			{
-				this.item10.IsChecked = true;
+				this.itemSingleClick.IsChecked = true;
 				blockTrade.ToolTip = "单击闪电交易";
 			}
 			else if (SystemConfig.ClickCount == 2)
 			{
-				this.item11.IsChecked = true;
+				this.itemDoubleClick.IsChecked = true;
 				blockTrade.ToolTip = "双击闪电交易";
 			}
 		}
@@ -640,7 +640,7 @@ namespace K8S.Client
 		//切换声音
 		void ToggleVoice()
 		{
-			item14.IsChecked = SystemConfig.EnableVoice;
+			itemVoice.IsChecked = SystemConfig.EnableVoice;
 			// bool.ToString gives "True" or "False", so the keys are BrushVoiceTrue and
 			// BrushVoiceFalse.
 			string res = "BrushVoice" + SystemConfig.EnableVoice.ToString();
