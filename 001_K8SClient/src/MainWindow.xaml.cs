@@ -122,9 +122,7 @@ namespace K8S.Client
 				ToggleTimeOut();
 			};
 
-			var userinfo = UserInfoProvider.User;
-
-			userinfo.FlashTradeChagned += (allow) =>
+			UserInfoProvider.User.FlashTradeChagned += (allow) =>
 			{
 				this.Dispatcher.Invoke(new Action(() =>
 				{
@@ -206,7 +204,7 @@ namespace K8S.Client
 				this.rowBottom.Height = new GridLength(0);
 				this.columnLeft.Width = new GridLength(0);
 				dmNews.Visibility = Visibility.Collapsed;
-				blockLayout.ToolTip = ("图表模式");
+				blockLayout.ToolTip = "图表模式";
 				itemLayoutAnalysis.IsChecked = false;
 				itemLayoutChart.IsChecked = true;
 				itemLayoutChartTrade.IsChecked = false;
@@ -216,7 +214,7 @@ namespace K8S.Client
 				this.rowBottom.Height = new GridLength(240);
 				this.columnLeft.Width = new GridLength(0);
 				dmNews.Visibility = Visibility.Collapsed;
-				blockLayout.ToolTip = ("图表交易模式");
+				blockLayout.ToolTip = "图表交易模式";
 				itemLayoutAnalysis.IsChecked = false;
 				itemLayoutChart.IsChecked = false;
 				itemLayoutChartTrade.IsChecked = true;
@@ -225,7 +223,7 @@ namespace K8S.Client
 			// Keys are BrushLayout1 to BrushLayout3; a Layout outside that range has no brush and
 			// FindResource throws.
 			string res = "BrushLayout" + SystemConfig.Layout;
-			blockLayout.Background = (ImageBrush)(this.FindResource(res) as ImageBrush);
+			blockLayout.Background = this.FindResource(res) as ImageBrush;
 		}
 		/// <summary>
 		/// 加载默认页面
@@ -338,9 +336,9 @@ namespace K8S.Client
 
 			// Every MenuItem wired to this handler needs a Tag, or ToString throws; the tag is
 			// lowercased before matching.
-			string flag = item.Tag.ToString().ToLower();
+			string tag = item.Tag.ToString().ToLower();
 
-			switch (flag)
+			switch (tag)
 			{
 				//新订单
 				case "order":
@@ -366,11 +364,11 @@ namespace K8S.Client
 				case "market":
 				case "history":
 					ReportWindow report = null;
-					if (flag == "market")
+					if (tag == "market")
 					{
 						report = new ReportWindow(1);
 					}
-					else if (flag == "history")
+					else if (tag == "history")
 					{
 						report = new ReportWindow(2);
 					}
@@ -390,7 +388,7 @@ namespace K8S.Client
 					break;
 				case "none":
 				case "window":
-					if (flag == "window")
+					if (tag == "window")
 					{
 						SystemConfig.WindowStyle = WindowStyle.SingleBorderWindow;
 					}
@@ -402,7 +400,7 @@ namespace K8S.Client
 				case "1":
 				case "2":
 				case "3":
-					SystemConfig.Layout = int.Parse(flag);
+					SystemConfig.Layout = int.Parse(tag);
 					break;
 				case "module":
 					// The header text selects the pane, so view menu headers must match the
@@ -450,11 +448,11 @@ namespace K8S.Client
 					// Setting Skin raises SkinChanged, and ToggleSkin then clears and re-sets both
 					// check marks.
 					item.IsChecked = true;
-					if (flag == "black")
+					if (tag == "black")
 					{
 						SystemConfig.Skin = "Black";
 					}
-					else if (flag == "blue")
+					else if (tag == "blue")
 					{
 						SystemConfig.Skin = "Blue";
 					}
@@ -589,7 +587,7 @@ namespace K8S.Client
 				// "BrushWindowNormal" here, "BrushWindowMaximized" below. FindResource throws if
 				// the key is missing.
 				string res = "BrushWindow" + this.WindowState;
-				blockWidnow.Background = (ImageBrush)(this.FindResource(res) as ImageBrush);
+				blockWidnow.Background = this.FindResource(res) as ImageBrush;
 				blockWidnow.ToolTip = "窗口模式";
 				itemFullScreen.IsChecked = false;
 				itemWindowMode.IsChecked = true;
@@ -599,7 +597,7 @@ namespace K8S.Client
 				this.WindowStyle = WindowStyle.None;
 				this.WindowState = WindowState.Maximized;
 				string res = "BrushWindow" + this.WindowState;
-				blockWidnow.Background = (ImageBrush)(this.FindResource(res) as ImageBrush);
+				blockWidnow.Background = this.FindResource(res) as ImageBrush;
 				blockWidnow.ToolTip = "全屏模式";
 				itemFullScreen.IsChecked = true;
 				itemWindowMode.IsChecked = false;
@@ -618,7 +616,7 @@ namespace K8S.Client
 			// Keys are BrushClick0, BrushClick1 and BrushClick2; each ClickCount value needs a
 			// matching resource, or FindResource throws.
 			string res = "BrushClick" + SystemConfig.ClickCount;
-			blockTrade.Background = (ImageBrush)(this.FindResource(res) as ImageBrush);
+			blockTrade.Background = this.FindResource(res) as ImageBrush;
 
 			if (SystemConfig.ClickCount == 0)
 			{
@@ -644,7 +642,7 @@ namespace K8S.Client
 			// bool.ToString gives "True" or "False", so the keys are BrushVoiceTrue and
 			// BrushVoiceFalse.
 			string res = "BrushVoice" + SystemConfig.EnableVoice.ToString();
-			blockVoice.Background = (ImageBrush)(this.FindResource(res) as ImageBrush);
+			blockVoice.Background = this.FindResource(res) as ImageBrush;
 
 			if (SystemConfig.EnableVoice)
 			{
@@ -666,9 +664,9 @@ namespace K8S.Client
 		private void MenuBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			FrameworkElement block = (sender as FrameworkElement);
-			string flag = block.Tag.ToString();
+			string tag = block.Tag.ToString();
 
-			switch (flag)
+			switch (tag)
 			{
 				case "productlist":
 					if (popProducts == null)
@@ -882,10 +880,10 @@ namespace K8S.Client
 				{
 					try
 					{
-						MenuItem i = sender as MenuItem;
+						MenuItem menuItem = sender as MenuItem;
 						if (item != null)
 						{
-							StockPage.AddStock(i.Tag as ProductInfo);
+							StockPage.AddStock(menuItem.Tag as ProductInfo);
 							popProducts.IsOpen = false;
 						}
 					}
@@ -945,7 +943,7 @@ namespace K8S.Client
 			{
 				res = "BrushWarnTrue";
 			}
-			blockTimer.Background = (ImageBrush)(this.FindResource(res) as ImageBrush);
+			blockTimer.Background = this.FindResource(res) as ImageBrush;
 		}
 		private void blockInfo_MouseLeave(object sender, MouseEventArgs e)
 		{
@@ -974,8 +972,8 @@ namespace K8S.Client
 			}
 			// Only an explicit true closes the window; false or null (dialog dismissed) cancels
 			// the close.
-			bool? result2 = ConfirmDialog.Show("确定要退出系统吗？", "提示");
-			if (result2 == true)
+			bool? confirm = ConfirmDialog.Show("确定要退出系统吗？", "提示");
+			if (confirm == true)
 			{
 				SaveSystemPreference();
 				HttpHelper.DownloadStringAsync("User", "Query1002", new { UserInfoProvider.User.ID, SystemConfig.PlatformName });
