@@ -29,7 +29,7 @@ namespace K8S.Client
 	public partial class MainWindow : Window
 	{
 		Popup popProducts;
-		Popup pop;
+		Popup popLock;
 		ImageBrush brushSignal;
 		ImageBrush brushNoSignal;
 
@@ -700,15 +700,15 @@ namespace K8S.Client
 					SystemConfig.EnableVoice = !SystemConfig.EnableVoice;
 					break;
 				case "timer":
-					if (pop == null)
+					if (popLock == null)
 					{
-						pop = this.gridMenu.FindResource("popLock") as Popup;
+						popLock = this.gridMenu.FindResource("popLock") as Popup;
 					}
-					pop.PlacementTarget = sender as UIElement;
-					pop.IsOpen = true;
-					pop.VerticalOffset = 8;
-					pop.HorizontalOffset = -35;
-					pop.Placement = PlacementMode.Bottom;
+					popLock.PlacementTarget = sender as UIElement;
+					popLock.IsOpen = true;
+					popLock.VerticalOffset = 8;
+					popLock.HorizontalOffset = -35;
+					popLock.Placement = PlacementMode.Bottom;
 
 					break;
 				case "layout":
@@ -910,18 +910,18 @@ namespace K8S.Client
 			}
 			SystemLock.TimeOut = interval;
 			ToggleTimeOut();
-			// pop is already set here, because these items live inside the popLock popup, which
+			// popLock is already set here, because these items live inside the popLock popup, which
 			// the "timer" case loads before showing.
-			pop.IsOpen = false;
+			popLock.IsOpen = false;
 		}
 
 		void ToggleTimeOut()
 		{
-			if (pop == null)
+			if (popLock == null)
 			{
-				pop = this.gridMenu.FindResource("popLock") as Popup;
+				popLock = this.gridMenu.FindResource("popLock") as Popup;
 			}
-			foreach (var item in ((pop.Child as Border).Child as ListBox).Items)
+			foreach (var item in ((popLock.Child as Border).Child as ListBox).Items)
 			{
 				(item as MenuItem).IsChecked = false;
 				// Tags are compared as text with TimeOut.ToString(), so only the listed values

@@ -23,7 +23,7 @@ namespace K8S.Client {
     public class MainWindow1 : System.Windows.Window, System.Windows.Markup.IComponentConnector {
         private System.Windows.Controls.Primitives.Popup popProducts;
         
-        private System.Windows.Controls.Primitives.Popup pop;
+        private System.Windows.Controls.Primitives.Popup popLock;
         
         private System.Windows.Media.ImageBrush brushSignal;
         
@@ -598,14 +598,14 @@ namespace K8S.Client {
                     break;
                 case "timer":
                     //系统锁定时间
-                    if (pop == null) {
-                        pop = gridMenu.FindResource("popLock") as System.Windows.Controls.Primitives.Popup;
+                    if (popLock == null) {
+                        popLock = gridMenu.FindResource("popLock") as System.Windows.Controls.Primitives.Popup;
                     }
-                    pop.PlacementTarget = sender as UIElement;
-                    pop.IsOpen = true;
-                    pop.VerticalOffset = 8;
-                    pop.HorizontalOffset = -35;
-                    pop.Placement = PlacementMode.Bottom;
+                    popLock.PlacementTarget = sender as UIElement;
+                    popLock.IsOpen = true;
+                    popLock.VerticalOffset = 8;
+                    popLock.HorizontalOffset = -35;
+                    popLock.Placement = PlacementMode.Bottom;
                     break;
                 case "layout":
                     int index = Model.SystemConfig.Layout;
@@ -740,17 +740,17 @@ namespace K8S.Client {
             if (!long.TryParse((sender as MenuItem).Tag.ToString(), out t)) t = -1;
             SystemLock.TimeOut = t;
             ToggleTimeOut();
-            pop.IsOpen = false;
+            popLock.IsOpen = false;
         }
 
         /// <summary>
         /// 切换时间显示的状态
         /// </summary>
         private void ToggleTimeOut() {
-            if (pop == null) {
-                pop = gridMenu.FindResource("popLock") as Popup;
+            if (popLock == null) {
+                popLock = gridMenu.FindResource("popLock") as Popup;
             }
-            ListBox panel = (pop.Child as Border).Child as ListBox;
+            ListBox panel = (popLock.Child as Border).Child as ListBox;
             foreach (MenuItem item in panel.Items) {
                 item.IsChecked = false;
                 if (item.Tag.ToString() == SystemLock.TimeOut.ToString()) {
