@@ -31,51 +31,51 @@ namespace K8S.Client {
         
         internal System.Windows.Controls.Grid gridMenu;
         
-        private System.Windows.Controls.MenuItem item1;
+        private System.Windows.Controls.MenuItem itemProductList;
         
-        private System.Windows.Controls.MenuItem item2;
+        private System.Windows.Controls.MenuItem itemAnnounce;
         
-        private System.Windows.Controls.MenuItem item3;
+        private System.Windows.Controls.MenuItem itemEmail;
         
-        private System.Windows.Controls.MenuItem item4;
+        private System.Windows.Controls.MenuItem itemAnalysis;
         
-        private System.Windows.Controls.MenuItem item5;
+        private System.Windows.Controls.MenuItem itemNews;
         
-        private System.Windows.Controls.MenuItem item6;
+        private System.Windows.Controls.MenuItem itemMarketOrder;
         
-        private System.Windows.Controls.MenuItem item7;
+        private System.Windows.Controls.MenuItem itemEntrustOrder;
         
-        private System.Windows.Controls.MenuItem item8;
+        private System.Windows.Controls.MenuItem itemHistoryOrder;
         
-        private System.Windows.Controls.MenuItem item9;
+        private System.Windows.Controls.MenuItem itemOrderStatistics;
         
         internal System.Windows.Controls.MenuItem itemThunder;
         
-        private System.Windows.Controls.MenuItem item10;
+        private System.Windows.Controls.MenuItem itemSingleClick;
         
-        private System.Windows.Controls.MenuItem item11;
+        private System.Windows.Controls.MenuItem itemDoubleClick;
         
-        private System.Windows.Controls.MenuItem item12;
+        private System.Windows.Controls.MenuItem itemDisableClick;
         
-        private System.Windows.Controls.MenuItem item14;
+        private System.Windows.Controls.MenuItem itemVoice;
         
-        internal System.Windows.Controls.MenuItem item22;
+        internal System.Windows.Controls.MenuItem itemSkinBlack;
         
-        internal System.Windows.Controls.MenuItem item23;
+        internal System.Windows.Controls.MenuItem itemSkinBlue;
         
-        internal System.Windows.Controls.MenuItem item24;
+        internal System.Windows.Controls.MenuItem itemTemplate;
         
         internal System.Windows.Controls.MenuItem menuCash;
         
-        internal System.Windows.Controls.MenuItem item19;
+        internal System.Windows.Controls.MenuItem itemFullScreen;
         
-        internal System.Windows.Controls.MenuItem item20;
+        internal System.Windows.Controls.MenuItem itemWindowMode;
         
-        private System.Windows.Controls.MenuItem item16;
+        private System.Windows.Controls.MenuItem itemLayoutAnalysis;
         
-        private System.Windows.Controls.MenuItem item17;
+        private System.Windows.Controls.MenuItem itemLayoutChart;
         
-        private System.Windows.Controls.MenuItem item18;
+        private System.Windows.Controls.MenuItem itemLayoutChartTrade;
         
         internal System.Windows.Controls.ColumnDefinition colFlash;
         
@@ -208,8 +208,8 @@ namespace K8S.Client {
 
         private void ToggleSkin() {
             try {
-                item22.IsChecked = false;
-                item23.IsChecked = false;
+                itemSkinBlack.IsChecked = false;
+                itemSkinBlue.IsChecked = false;
                 Application.Current.Resources.MergedDictionaries[0] =
                     new ResourceDictionary {
                         Source = new Uri("pack://application:,,,/Themes/" + Model.SystemConfig.Skin + "Skin.xaml", UriKind.Absolute)
@@ -229,10 +229,10 @@ namespace K8S.Client {
                 Orders.HistoryOrderList.ChangeBackground();
 
                 if (Model.SystemConfig.Skin == "Black") {
-                    item22.IsChecked = true;
+                    itemSkinBlack.IsChecked = true;
                 }
                 else if (Model.SystemConfig.Skin == "Blue") {
-                    item23.IsChecked = true;
+                    itemSkinBlue.IsChecked = true;
                 }
             }
             catch {
@@ -279,15 +279,15 @@ namespace K8S.Client {
         /// 初始化UI控件至静态类，用于其他类型调用
         /// </summary>
         public void InitializeUIElements() {
-            Model.UIElements.ItemProductList = item1;
-            Model.UIElements.ItemAnnounce = item2;
-            Model.UIElements.ItemEmail = item3;
-            Model.UIElements.ItemAnalysis = item4;
-            Model.UIElements.ItemNews = item5;
-            Model.UIElements.ItemMarketOrder = item6;
-            Model.UIElements.ItemEnOrder = item7;
-            Model.UIElements.ItemHistoryOrder = item8;
-            Model.UIElements.ItemOrderStatistics = item9;
+            Model.UIElements.ItemProductList = itemProductList;
+            Model.UIElements.ItemAnnounce = itemAnnounce;
+            Model.UIElements.ItemEmail = itemEmail;
+            Model.UIElements.ItemAnalysis = itemAnalysis;
+            Model.UIElements.ItemNews = itemNews;
+            Model.UIElements.ItemMarketOrder = itemMarketOrder;
+            Model.UIElements.ItemEnOrder = itemEntrustOrder;
+            Model.UIElements.ItemHistoryOrder = itemHistoryOrder;
+            Model.UIElements.ItemOrderStatistics = itemOrderStatistics;
             Model.UIElements.StockPanel = paneKLine;
         }
         #endregion
@@ -508,8 +508,8 @@ namespace K8S.Client {
                 string strBrush = "BrushWindow" + this.WindowState.ToString();
                 blockWidnow.Background = (this.FindResource(strBrush) as ImageBrush);
                 blockWidnow.ToolTip = "窗口模式";
-                item19.IsChecked = false;
-                item20.IsChecked = true;
+                itemFullScreen.IsChecked = false;
+                itemWindowMode.IsChecked = true;
             }
             else {
                 this.WindowStyle = WindowStyle.None;
@@ -518,8 +518,8 @@ namespace K8S.Client {
                 string strBrush = "BrushWindow" + this.WindowState.ToString();
                 blockWidnow.Background = (this.FindResource(strBrush) as ImageBrush);
                 blockWidnow.ToolTip = "全屏模式";
-                item19.IsChecked = true;
-                item20.IsChecked = false;
+                itemFullScreen.IsChecked = true;
+                itemWindowMode.IsChecked = false;
             }
         }
 
@@ -534,15 +534,15 @@ namespace K8S.Client {
             string img = "BrushClick" + Model.SystemConfig.ClickCount;
             blockTrade.Background = this.FindResource(img) as ImageBrush;
             if (Model.SystemConfig.ClickCount == 0) {
-                item12.IsChecked = true;
+                itemDisableClick.IsChecked = true;
                 blockTrade.ToolTip = "禁止闪电交易";
             }
             else if (Model.SystemConfig.ClickCount == 1) {
-                item10.IsChecked = true;
+                itemSingleClick.IsChecked = true;
                 blockTrade.ToolTip = "单击闪电交易";
             }
             else if (Model.SystemConfig.ClickCount == 2) {
-                item11.IsChecked = true;
+                itemDoubleClick.IsChecked = true;
                 blockTrade.ToolTip = "双击闪电交易";
             }
         }
@@ -551,7 +551,7 @@ namespace K8S.Client {
         /// 切换语音状态
         /// </summary>
         private void ToggleVoice() {
-            item14.IsChecked = Model.SystemConfig.EnableVoice;
+            itemVoice.IsChecked = Model.SystemConfig.EnableVoice;
             string strBrush = "BrushVoice" + Model.SystemConfig.EnableVoice;
             blockVoice.Background = this.FindResource(strBrush) as ImageBrush;
             if (Model.SystemConfig.EnableVoice) {
@@ -977,82 +977,82 @@ namespace K8S.Client {
             #line hidden
             return;
             case 14:
-            this.item1 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemProductList = ((System.Windows.Controls.MenuItem)(target));
             
             #line 302 "..\..\MainWindow.xaml"
-            this.item1.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemProductList.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 15:
-            this.item2 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemAnnounce = ((System.Windows.Controls.MenuItem)(target));
             
             #line 307 "..\..\MainWindow.xaml"
-            this.item2.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemAnnounce.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 16:
-            this.item3 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemEmail = ((System.Windows.Controls.MenuItem)(target));
             
             #line 312 "..\..\MainWindow.xaml"
-            this.item3.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemEmail.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 17:
-            this.item4 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemAnalysis = ((System.Windows.Controls.MenuItem)(target));
             
             #line 317 "..\..\MainWindow.xaml"
-            this.item4.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemAnalysis.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 18:
-            this.item5 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemNews = ((System.Windows.Controls.MenuItem)(target));
             
             #line 322 "..\..\MainWindow.xaml"
-            this.item5.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemNews.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 19:
-            this.item6 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemMarketOrder = ((System.Windows.Controls.MenuItem)(target));
             
             #line 327 "..\..\MainWindow.xaml"
-            this.item6.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemMarketOrder.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 20:
-            this.item7 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemEntrustOrder = ((System.Windows.Controls.MenuItem)(target));
             
             #line 332 "..\..\MainWindow.xaml"
-            this.item7.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemEntrustOrder.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 21:
-            this.item8 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemHistoryOrder = ((System.Windows.Controls.MenuItem)(target));
             
             #line 337 "..\..\MainWindow.xaml"
-            this.item8.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemHistoryOrder.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 22:
-            this.item9 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemOrderStatistics = ((System.Windows.Controls.MenuItem)(target));
             
             #line 342 "..\..\MainWindow.xaml"
-            this.item9.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemOrderStatistics.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
@@ -1061,64 +1061,64 @@ namespace K8S.Client {
             this.itemThunder = ((System.Windows.Controls.MenuItem)(target));
             return;
             case 24:
-            this.item10 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemSingleClick = ((System.Windows.Controls.MenuItem)(target));
             
             #line 358 "..\..\MainWindow.xaml"
-            this.item10.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemSingleClick.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 25:
-            this.item11 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemDoubleClick = ((System.Windows.Controls.MenuItem)(target));
             
             #line 363 "..\..\MainWindow.xaml"
-            this.item11.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemDoubleClick.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 26:
-            this.item12 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemDisableClick = ((System.Windows.Controls.MenuItem)(target));
             
             #line 368 "..\..\MainWindow.xaml"
-            this.item12.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemDisableClick.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 27:
-            this.item14 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemVoice = ((System.Windows.Controls.MenuItem)(target));
             
             #line 374 "..\..\MainWindow.xaml"
-            this.item14.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemVoice.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 28:
-            this.item22 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemSkinBlack = ((System.Windows.Controls.MenuItem)(target));
             
             #line 379 "..\..\MainWindow.xaml"
-            this.item22.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemSkinBlack.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 29:
-            this.item23 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemSkinBlue = ((System.Windows.Controls.MenuItem)(target));
             
             #line 384 "..\..\MainWindow.xaml"
-            this.item23.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemSkinBlue.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 30:
-            this.item24 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemTemplate = ((System.Windows.Controls.MenuItem)(target));
             
             #line 393 "..\..\MainWindow.xaml"
-            this.item24.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemTemplate.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
@@ -1151,46 +1151,46 @@ namespace K8S.Client {
             #line hidden
             return;
             case 35:
-            this.item19 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemFullScreen = ((System.Windows.Controls.MenuItem)(target));
             
             #line 452 "..\..\MainWindow.xaml"
-            this.item19.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemFullScreen.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 36:
-            this.item20 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemWindowMode = ((System.Windows.Controls.MenuItem)(target));
             
             #line 457 "..\..\MainWindow.xaml"
-            this.item20.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemWindowMode.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 37:
-            this.item16 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemLayoutAnalysis = ((System.Windows.Controls.MenuItem)(target));
             
             #line 462 "..\..\MainWindow.xaml"
-            this.item16.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemLayoutAnalysis.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 38:
-            this.item17 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemLayoutChart = ((System.Windows.Controls.MenuItem)(target));
             
             #line 467 "..\..\MainWindow.xaml"
-            this.item17.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemLayoutChart.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
             return;
             case 39:
-            this.item18 = ((System.Windows.Controls.MenuItem)(target));
+            this.itemLayoutChartTrade = ((System.Windows.Controls.MenuItem)(target));
             
             #line 472 "..\..\MainWindow.xaml"
-            this.item18.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
+            this.itemLayoutChartTrade.Click += new System.Windows.RoutedEventHandler(this.menu_ItemClick);
             
             #line default
             #line hidden
