@@ -240,8 +240,8 @@ namespace K8S.Client {
         }
 
         private void ToggleLayout() {
-            string skin = "BrushLayout" + Model.SystemConfig.Layout;
-            blockLayout.Background = this.FindResource(skin) as ImageBrush;
+            string strBrush = "BrushLayout" + Model.SystemConfig.Layout;
+            blockLayout.Background = this.FindResource(strBrush) as ImageBrush;
         }
 
         /// <summary>
@@ -649,13 +649,13 @@ namespace K8S.Client {
         /// 将悬浮窗口锚定
         /// </summary>
         private void Dock() {
-            List<LayoutDocument> closedDocument = new List<LayoutDocument>();
+            List<LayoutDocument> floatingDocuments = new List<LayoutDocument>();
             foreach (ILayoutControl layoutControl in dmProducts.FloatingWindows) {
                 LayoutDocumentFloatingWindow window = layoutControl.Model as LayoutDocumentFloatingWindow;
                 if (window != null) {
                     foreach (var child in window.Children) {
                         LayoutDocument document = (LayoutDocument)child;
-                        closedDocument.Add(document);
+                        floatingDocuments.Add(document);
                     }
                 }
             }
@@ -664,7 +664,7 @@ namespace K8S.Client {
                 if (window != null) {
                     foreach (var child in window.Children) {
                         LayoutDocument document = (LayoutDocument)child;
-                        closedDocument.Add(document);
+                        floatingDocuments.Add(document);
                     }
                 }
             }
@@ -673,7 +673,7 @@ namespace K8S.Client {
                 if (window != null) {
                     foreach (var child in window.Children) {
                         LayoutDocument document = (LayoutDocument)child;
-                        closedDocument.Add(document);
+                        floatingDocuments.Add(document);
                     }
                 }
             }
@@ -682,7 +682,7 @@ namespace K8S.Client {
                 if (window != null) {
                     foreach (var child in window.Children) {
                         LayoutDocument document = (LayoutDocument)child;
-                        closedDocument.Add(document);
+                        floatingDocuments.Add(document);
                     }
                 }
             }
@@ -691,13 +691,13 @@ namespace K8S.Client {
                 if (window != null) {
                     foreach (var child in window.Children) {
                         LayoutDocument document = (LayoutDocument)child;
-                        closedDocument.Add(document);
+                        floatingDocuments.Add(document);
                     }
                 }
             }
 
-            foreach (LayoutDocument closedDoc in closedDocument) {
-                closedDoc.DockAsDocument();
+            foreach (LayoutDocument floatingDocument in floatingDocuments) {
+                floatingDocument.DockAsDocument();
             }
         }
 
@@ -736,9 +736,9 @@ namespace K8S.Client {
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void interval_Click(object sender, RoutedEventArgs e) {
-            long t = -1;
-            if (!long.TryParse((sender as MenuItem).Tag.ToString(), out t)) t = -1;
-            SystemLock.TimeOut = t;
+            long interval = -1;
+            if (!long.TryParse((sender as MenuItem).Tag.ToString(), out interval)) interval = -1;
+            SystemLock.TimeOut = interval;
             ToggleTimeOut();
             popLock.IsOpen = false;
         }
@@ -758,14 +758,14 @@ namespace K8S.Client {
                     blockTimer.ToolTip = "系统锁定：" + item.Header;
                 }
             }
-            string skin = "";
+            string strBrush = "";
             if (SystemLock.TimeOut == -1) {
-                skin = "BrushWarnFalse";
+                strBrush = "BrushWarnFalse";
             }
             else {
-                skin = "BrushWarnTrue";
+                strBrush = "BrushWarnTrue";
             }
-            blockTimer.Background = (this.FindResource(skin) as ImageBrush);
+            blockTimer.Background = (this.FindResource(strBrush) as ImageBrush);
         }
         #endregion
 
