@@ -30,7 +30,7 @@ namespace K8S.Model
         //下跌
         private static Brush nagBrush = new SolidColorBrush(Color.FromRgb(1, 250, 154));
         //下跌
-        private static Brush nagBrush1 = new SolidColorBrush(Color.FromRgb(56, 178, 67));
+        private static Brush nagBgBrush = new SolidColorBrush(Color.FromRgb(56, 178, 67));
 
         public static void Start()
         {
@@ -70,8 +70,8 @@ namespace K8S.Model
         private static void GetData()
         {
             // A failed or unsuccessful response leaves the list unchanged until the next pass.
-            string str = HttpHelper.DownloadString("Product", "Query4906");
-            JsonResult jr = JsonHelper.DeserializeResult(str, InterfaceType.API);
+            string res = HttpHelper.DownloadString("Product", "Query4906");
+            JsonResult jr = JsonHelper.DeserializeResult(res, InterfaceType.API);
             if (jr != null && jr.Success == "true")
             {
                 JToken rJToken = jr.Content;
@@ -131,7 +131,7 @@ namespace K8S.Model
                                     {
                                         pInfo.ColorTrade = nagBrush;
                                         pInfo.Arrow = "↘";
-                                        pInfo.ColorBg = nagBrush1;
+                                        pInfo.ColorBg = nagBgBrush;
                                     }
                                     // The sell price is the one-minute close scaled by BaseNum;
                                     // buy adds the fixed spread, e.g. close 1.2345, BaseNum 1000,
@@ -219,12 +219,12 @@ namespace K8S.Model
                                 if (tmpPrice >= 0)
                                 {
                                     pInfo.ColorChange = posBrush;
-                                    pInfo.ColorBg = nagBrush1;
+                                    pInfo.ColorBg = nagBgBrush;
                                 }
                                 else
                                 {
                                     pInfo.ColorChange = nagBrush;
-                                    pInfo.ColorBg = nagBrush1;
+                                    pInfo.ColorBg = nagBgBrush;
                                 }
                                 string[] tmp = pInfo.Buy.Split(new Char[] { '.' });
                                 if (tmp != null && tmp.Length == 2)
