@@ -51,46 +51,44 @@ namespace K8S.Orders {
         }
 
         private void Border_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
-            object tag = (sender as Border).Tag;
-            string str = tag.ToString();
+            string tag = (sender as Border).Tag.ToString();
             // These strings must match the Tag values in the XAML exactly. A Tag that matches
             // nothing does nothing.
-            if(str == "全选") {
-                foreach(OrderInfo info2 in this.orderList) {
-                    info2.IsChecked = true;
+            if(tag == "全选") {
+                foreach(OrderInfo order in this.orderList) {
+                    order.IsChecked = true;
                 }
                 this.txtCount.Text = this.orderList.Where<OrderInfo>(p => p.IsChecked).Count<OrderInfo>().ToString();
-            } else if(str == "反选") {
-                foreach(OrderInfo info3 in this.orderList) {
-                    info3.IsChecked = !info3.IsChecked;
+            } else if(tag == "反选") {
+                foreach(OrderInfo order in this.orderList) {
+                    order.IsChecked = !order.IsChecked;
                 }
                 this.txtCount.Text = this.orderList.Where<OrderInfo>(p => p.IsChecked).Count<OrderInfo>().ToString();
-            } else if(str == "取消") {
+            } else if(tag == "取消") {
                 base.Close();
-            } else if(str == "确定") {
+            } else if(tag == "确定") {
                 StringBuilder builder = new StringBuilder();
-                foreach(OrderInfo info4 in this.orderList) {
-                    if(info4.IsChecked) {
+                foreach(OrderInfo order in this.orderList) {
+                    if(order.IsChecked) {
                         // Each ticked order adds "OrderID|NowPrice|time;", with the time as
                         // yyyy-MM-dd HH:mm:ss. Two ticked orders give "id1|p1|t1;id2|p2|t2;",
                         // keeping the trailing semicolon.
-                        builder.AppendFormat("{0}|{1}|{2};", info4.OrderID, info4.NowPrice, info4.LastReceiveTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                        builder.AppendFormat("{0}|{1}|{2};", order.OrderID, order.NowPrice, order.LastReceiveTime.ToString("yyyy-MM-dd HH:mm:ss"));
                     }
                 }
-                string str2 = builder.ToString();
+                string parameter = builder.ToString();
                 // An empty payload means no order is ticked, so nothing is sent.
                 if(builder.Length == 0) {
                     PopupManager.ShowDialog("请选择订单！", PopupStyle.Warning, "提示！");
                 } else {
-                    bool? nullable = ConfirmDialog.Show("确定要执行吗？", "提示");
+                    bool? confirmed = ConfirmDialog.Show("确定要执行吗？", "提示");
                     // Only an explicit true proceeds. A false or null result cancels.
-                    if((nullable.GetValueOrDefault() && nullable.HasValue) ? true : false) {
+                    if((confirmed.GetValueOrDefault() && confirmed.HasValue) ? true : false) {
                         // Disabled while the request is in flight so it cannot be sent twice.
                         // Every failure path below turns it back on, and success closes the
                         // window.
                         this.borderSub.IsEnabled = false;
-                        var item = new { orders = str2, platformName = SystemConfig.PlatformName };
-                        HttpHelper.DownloadStringAsync("Order", "Query5708", item, delegate (object s, UploadDataCompletedEventArgs ev) {
+                        HttpHelper.DownloadStringAsync("Order", "Query5708", new { orders = parameter, platformName = SystemConfig.PlatformName }, delegate (object s, UploadDataCompletedEventArgs ev) {
                             if(HttpHelper.ExceptionOccur(ev)) {
                                 PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                                 this.borderSub.IsEnabled = true;
@@ -100,22 +98,22 @@ namespace K8S.Orders {
                                     PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                                     this.borderSub.IsEnabled = true;
                                 } else {
-                                    JsonResult result2 = JsonHelper.DeserializeResult(jsonResult, InterfaceType.API);
-                                    if(result2 != null) {
-                                        if(result2.Success == "true") {
-                                            PopupManager.ShowDialog("成功平仓" + result2.Content["Count"] + "笔", PopupStyle.Success, "成功");
+                                    JsonResult result = JsonHelper.DeserializeResult(jsonResult, InterfaceType.API);
+                                    if(result != null) {
+                                        if(result.Success == "true") {
+                                            PopupManager.ShowDialog("成功平仓" + result.Content["Count"] + "笔", PopupStyle.Success, "成功");
                                             // A missing or unparsable Count becomes 0. The success
                                             // popup still shows, but the history is only refreshed
                                             // when at least one order was closed.
-                                            int num = Converter.ToInt(result2.Content["Count"] + "", 0);
-                                            if(num > 0) {
+                                            int closedCount = Converter.ToInt(result.Content["Count"] + "", 0);
+                                            if(closedCount > 0) {
                                                 HistoryOrderList.Refresh();
                                             }
                                             // Closing runs BaseForm_Closing, which clears the
                                             // ticks and the cached instance.
                                             base.Close();
                                         } else {
-                                            PopupManager.ShowDialog(result2.Message, PopupStyle.Warning, "警告");
+                                            PopupManager.ShowDialog(result.Message, PopupStyle.Warning, "警告");
                                             this.borderSub.IsEnabled = true;
                                         }
                                     } else {
