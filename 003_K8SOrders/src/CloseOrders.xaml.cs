@@ -83,7 +83,7 @@ namespace K8S.Orders {
                 } else {
                     bool? confirmed = ConfirmDialog.Show("确定要执行吗？", "提示");
                     // Only an explicit true proceeds. A false or null result cancels.
-                    if((confirmed.GetValueOrDefault() && confirmed.HasValue) ? true : false) {
+                    if(confirmed == true) {
                         // Disabled while the request is in flight so it cannot be sent twice.
                         // Every failure path below turns it back on, and success closes the
                         // window.
@@ -135,7 +135,7 @@ namespace K8S.Orders {
             // The CheckBox Tag is bound to OrderID. Only the first order with that ID is updated.
             if((info = this.orderList.Where<OrderInfo>(p => p.OrderID == tag).FirstOrDefault<OrderInfo>()) != null) {
                 // An indeterminate (null) state counts as unchecked.
-                info.IsChecked = box.IsChecked.GetValueOrDefault() && box.IsChecked.HasValue;
+                info.IsChecked = box.IsChecked == true;
                 this.txtCount.Text = this.orderList.Where<OrderInfo>(p => p.IsChecked).Count<OrderInfo>().ToString();
             }
         }
