@@ -146,10 +146,10 @@ namespace K8S.Orders
         /// </summary>
         private void Border_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Border mode = sender as Border;
-            if (mode != null)
+            Border border = sender as Border;
+            if (border != null)
             {
-                string tag = mode.Tag.ToString();
+                string tag = border.Tag.ToString();
                 if (tag == "modify" || tag == "info")
                 {
                     UserInfo user = UserInfoProvider.User;
@@ -157,7 +157,7 @@ namespace K8S.Orders
                     // ignored.
                     if (user.AllowTrade != "true")
                         return;
-                    TextBlock tb = mode.Child as TextBlock;
+                    TextBlock tb = border.Child as TextBlock;
                     if (tb == null)
                         return;
                     string id = tb.Tag.ToString();
@@ -273,24 +273,24 @@ namespace K8S.Orders
         /// The per-row same/opposite/close buttons use the reverse convention: the Border's Tag is
         /// the OrderID and the TextBlock's Tag is the action.
         /// </summary>
-        private void Border_MouseLeftButtonDown1(object sender, MouseButtonEventArgs e)
+        private void borderQuickTrade_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             UserInfo user = UserInfoProvider.User;
             if (user.AllowTrade != "true")
                 return;
-            Border mode = sender as Border;
-            string tag = mode.Tag.ToString();
-            TextBlock tb = mode.Child as TextBlock;
+            Border border = sender as Border;
+            string orderId = border.Tag.ToString();
+            TextBlock tb = border.Child as TextBlock;
             if (tb == null)
                 return;
-            string tag1 = tb.Tag.ToString();
+            string action = tb.Tag.ToString();
             OrderInfo order=
                 MarketOrderInfoProvider.OrderList
-                .Where(p => p.OrderID == tag)
+                .Where(p => p.OrderID == orderId)
                 .FirstOrDefault();
             if (order == null)
                 return;
-            if (tag1 == "close")
+            if (action == "close")
             {
                 if (order.IsSell != "true")
                     return;
@@ -309,7 +309,7 @@ namespace K8S.Orders
                 else if (e.ClickCount == SystemConfig.ClickCount)
                     CloseOrder(order);
             }
-            else if (tag1 == "same")
+            else if (action == "same")
             {
                 // Repeat orders exist only as quick actions. When ClickCount is 0, these buttons
                 // do nothing and show no message.
@@ -324,7 +324,7 @@ namespace K8S.Orders
                 if (e.ClickCount == SystemConfig.ClickCount)
                     CreateRepeatOrder(order.OrderID, 1);
             }
-            else if (tag1 == "opposite")
+            else if (action == "opposite")
             {
                 if (SystemConfig.ClickCount == 0)
                     return;
