@@ -168,7 +168,7 @@ namespace K8S.Orders
             idList.Clear();
             // PageSize 10000 fetches all pending orders in one page so the removal pass below can
             // treat the reply as the complete set.
-            string r = HttpHelper.DownloadString("Order", "Query5909".ToString(), new
+            string r = HttpHelper.DownloadString("Order", "Query5909", new
             {
                 UID = user.ID,
                 PageIndex = 1,
@@ -203,7 +203,7 @@ namespace K8S.Orders
             #region 删除完成委托单
             // ToList snapshots the rows to drop, because removing from orderList while enumerating
             // the live query would throw.
-            foreach (var order in orderList.Where(p => !idList.Contains(p.OrderID)).Select(p => p).ToList())
+            foreach (var order in orderList.Where(p => !idList.Contains(p.OrderID)).ToList())
             {
                 Application.Current.Dispatcher.Invoke((Action)(() =>
                 {
@@ -521,7 +521,7 @@ namespace K8S.Orders
                 }
                 // The request runs asynchronously; the row disappears only when a later poll no
                 // longer returns it, not on success here.
-                HttpHelper.DownloadStringAsync("Order", "Query5904".ToString(), new
+                HttpHelper.DownloadStringAsync("Order", "Query5904", new
                 {
                     DelID = order.OrderID,
                     Platform = SystemConfig.PlatformName
