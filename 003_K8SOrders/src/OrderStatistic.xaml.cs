@@ -97,10 +97,10 @@ namespace K8S.Orders
             InitializeComponent();
             UIElements.ItemOrderStatistics.IsChecked = true;
             this.Title = "持仓总计";
-            grid1.ItemsSource = dataList;
+            dgStatistic.ItemsSource = dataList;
             StatisticObject entity = new StatisticObject();
             entity.Name = "总计";
-            entity.OrderCount = 00; ;
+            entity.OrderCount = 0;
             entity.Total = "0";
             entity.TotalNet = "0";
             entity.ColorTotal = "#FF450C";
@@ -152,17 +152,16 @@ namespace K8S.Orders
         /// </summary>
         private void GetData()
         {
-            string name;
             nameList.Clear();
             // Distinct keeps one row per product even when a product has many orders.
             nameList = MarketOrderInfoProvider.OrderList.Select(p => p.ProductName).Distinct().ToList();
             // ToList takes a snapshot so rows can be removed from dataList while looping; each
             // removal runs on the UI thread because the grid is bound to it.
-            foreach (var obj in dataList.Where(p => !nameList.Contains(p.Name) && p.Name != "总计").Select(p => p).ToList())
+            foreach (var row in dataList.Where(p => !nameList.Contains(p.Name) && p.Name != "总计").ToList())
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    dataList.Remove(obj);
+                    dataList.Remove(row);
                 }));
             }
 
@@ -171,9 +170,8 @@ namespace K8S.Orders
             sTotal = 0.00f;
             sTotalNet = 0.00f;
             sTotalCount = 0;
-            foreach (var k in nameList)
+            foreach (var name in nameList)
             {
-                name = k;
                 // Skips an order product literally named "总计" so it cannot overwrite the summary
                 // row.
                 if (name == "总计")
@@ -182,14 +180,14 @@ namespace K8S.Orders
                 }
                 totalProfitAndLoss = 0.00f;
                 totalNetProfit = 0.00f;
-                var obj = MarketOrderInfoProvider.OrderList.Where(p => p.ProductName == name);
-                orderCount = obj.Count();
+                var orders = MarketOrderInfoProvider.OrderList.Where(p => p.ProductName == name);
+                orderCount = orders.Count();
                 sTotalCount += orderCount;
-                foreach (var ob in obj)
+                foreach (var order in orders)
                 {
                     // An unparsable profit or net value counts as 0 rather than failing the pass.
-                    proloss = Converter.ToFloat(ob.ProfitAndLoss, 0.00f);
-                    net = Converter.ToFloat(ob.NetProfit, 0.00f);
+                    proloss = Converter.ToFloat(order.ProfitAndLoss, 0.00f);
+                    net = Converter.ToFloat(order.NetProfit, 0.00f);
                     totalProfitAndLoss += proloss;
                     totalNetProfit += net;
                     sTotal += proloss;
@@ -246,7 +244,7 @@ namespace K8S.Orders
                 dataList[0].ColorTotal = sTotal >= 0 ? "#FF450C" : "MediumSpringGreen";
                 // Column 4 is the close column; its visibility follows the user's bulk setting on
                 // every refresh.
-                grid1.Columns[4].Visibility = UserInfoProvider.User.BulkWareVisibility;
+                dgStatistic.Columns[4].Visibility = UserInfoProvider.User.BulkWareVisibility;
             }));
         }
         #region ========换肤========
@@ -398,18 +396,18 @@ namespace K8S.Orders
                             PopupManager.ShowDialog("出现错误，平仓失败！", PopupStyle.Warning, "警告");
                             return;
                         }
-                        JsonResult result1 = JsonHelper.DeserializeResult(resultJson);
-                        if (result1 != null)
+                        JsonResult jresult = JsonHelper.DeserializeResult(resultJson);
+                        if (jresult != null)
                         {
-                            if (result1.Success == "true")
+                            if (jresult.Success == "true")
                             {
                                 // The closed count is taken from the "Count" field of the reply
                                 // content.
-                                PopupManager.ShowDialog("成功平仓" + result1.Content["Count"] + "笔", PopupStyle.Success, "成功");
+                                PopupManager.ShowDialog("成功平仓" + jresult.Content["Count"] + "笔", PopupStyle.Success, "成功");
                             }
                             else
                             {
-                                PopupManager.ShowDialog(result1.Message, PopupStyle.Warning, "警告");
+                                PopupManager.ShowDialog(jresult.Message, PopupStyle.Warning, "警告");
                             }
                         }
                         else
