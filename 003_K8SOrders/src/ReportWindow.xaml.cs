@@ -44,7 +44,7 @@ namespace K8S.Orders
             if (orderType == 2)//历史订单
             {
                 runType.Text = "(历史订单)";
-                foreach (var c in grid1.Columns)
+                foreach (var c in dgReport.Columns)
                 {
                     if (c.Header.ToString() == "占用保证金")
                     {
@@ -56,7 +56,7 @@ namespace K8S.Orders
             else
             {
                 runType.Text = "(在手订单)";
-                foreach (var c in grid1.Columns)
+                foreach (var c in dgReport.Columns)
                 {
                     if (c.Header.ToString() == "平仓时间")
                     {
@@ -193,42 +193,41 @@ namespace K8S.Orders
                       model.ProductName = "-";
                       model.OpenPrice = "-";
                       model.OpenTime = "-";
-                      var t1 = 0m;
-                      var t2 = 0m;
-                      var t3 = 0m;
-                      var t4 = 0m;
-                      var t5 = 0m;
-                      var t6 = 0m;
+                      var sumOrderCount = 0m;
+                      var sumOccupyFunds = 0m;
+                      var sumDeposit = 0m;
+                      var sumInterest = 0m;
+                      var sumProfitAndLoss = 0m;
+                      var sumNetProfit = 0m;
 
                       foreach (var d in data)
                       {
-                          t1 = t1 + Converter.ToDecimal(d.OrderCount, 0);
-                          t2 = t2 + Converter.ToDecimal(d.OccupyFunds, 0);
-                          t3 = t3 + Converter.ToDecimal(d.Deposit, 0);
-                          t4 = t4 + Converter.ToDecimal(d.Interest, 0);
-                          t5 = t5 + Converter.ToDecimal(d.ProfitAndLoss, 0);
-                          t6 = t6 + Converter.ToDecimal(d.NetProfit, 0);
+                          sumOrderCount = sumOrderCount + Converter.ToDecimal(d.OrderCount, 0);
+                          sumOccupyFunds = sumOccupyFunds + Converter.ToDecimal(d.OccupyFunds, 0);
+                          sumDeposit = sumDeposit + Converter.ToDecimal(d.Deposit, 0);
+                          sumInterest = sumInterest + Converter.ToDecimal(d.Interest, 0);
+                          sumProfitAndLoss = sumProfitAndLoss + Converter.ToDecimal(d.ProfitAndLoss, 0);
+                          sumNetProfit = sumNetProfit + Converter.ToDecimal(d.NetProfit, 0);
                       }
-                      model.OrderCount = t1.ToString();
+                      model.OrderCount = sumOrderCount.ToString();
                       if (orderType == (int)OrderType.Entrust)
                       {
-                          model.OccupyFunds = t2.ToString();
+                          model.OccupyFunds = sumOccupyFunds.ToString();
                       }
                       else
                       {
                           model.OccupyFunds = "-";
                       }
 
-                      model.Deposit = t3.ToString();
-                      model.Interest = t4.ToString();
-                      model.ProfitAndLoss = t5.ToString();
-                      model.NetProfit = t6.ToString();
+                      model.Deposit = sumDeposit.ToString();
+                      model.Interest = sumInterest.ToString();
+                      model.ProfitAndLoss = sumProfitAndLoss.ToString();
+                      model.NetProfit = sumNetProfit.ToString();
                       data.Add(model);
-                      grid1.ItemsSource = data;
+                      dgReport.ItemsSource = data;
 
                       int totalCount = Converter.ToInt(jvResult.Content["TotalCount"], 0);
-                      int i = totalCount % pager.PageSize;
-                      if (i > 0)
+                      if (totalCount % pager.PageSize > 0)
                       {
                           pager.PageCount = totalCount / pager.PageSize + 1;
                       }
