@@ -134,11 +134,10 @@ namespace K8S.Orders
                          model.UpdateTime = token["UpdateTime"] + "";
                          data.Add(model);
                      }
-                     grid1.ItemsSource = data; 
+                     dgCash.ItemsSource = data; 
 
                      int totalCount = Converter.ToInt(jvResult.Content["TotalCount"], 0);
-                     int i = totalCount % pager.PageSize;
-                     if (i > 0)
+                     if (totalCount % pager.PageSize > 0)
                      {
                          pager.PageCount = totalCount / pager.PageSize + 1;
                      }
