@@ -398,28 +398,28 @@ namespace K8S.Products
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            string obj = (sender as TextBlock).Tag.ToString();
-            if (obj == "order")
+            string tag = (sender as TextBlock).Tag.ToString();
+            if (tag == "order")
             {
                 CreateOrderManager.Create(currentProduct);
                 return;
             }
-            if (obj == "cursor")
+            if (tag == "cursor")
             {
                 tStock1.ShowCursor = !tStock1.ShowCursor;
                 return;
             }
-            if (obj == "img")
+            if (tag == "img")
             {
                 tStock1.SaveImage();
                 return;
             }
-            if (obj == "draw")
+            if (tag == "draw")
             {
                 tStock1.ShowDrawBoard = !tStock1.ShowDrawBoard;
                 return;
             }
-            if (obj == "refresh")
+            if (tag == "refresh")
             {
                 // This only clears the provider's cached data. The page picks up the refresh
                 // through the worker loop.
@@ -430,9 +430,9 @@ namespace K8S.Products
         private void border_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             UserInfo user = UserInfoProvider.User;
-            Border obj = sender as Border;
-            obj.Focus();
-            string operation = obj.Tag.ToString();
+            Border border = sender as Border;
+            border.Focus();
+            string operation = border.Tag.ToString();
             // No order is placed unless both the user and the product allow trading. Without flash
             // trade, or when ClickCount is 0, the normal order dialog opens instead.
             if (user.AllowTrade != "true" || currentProduct.IsBuy != "true")
@@ -455,8 +455,8 @@ namespace K8S.Products
             {
                 // Direction 1 is buy at the product's Buy price; 2 is sell at its Sell price. The
                 // price and time are the last received quote, taken when the click happens.
-                int data = (operation == "buy") ? 1 : 2;
-                string price = (data == 1) ? currentProduct.Buy : currentProduct.Sell;
+                int direction = (operation == "buy") ? 1 : 2;
+                string price = (direction == 1) ? currentProduct.Buy : currentProduct.Sell;
                 string time = currentProduct.LastReceiveTime.ToString("yyyy-MM-dd HH:mm:ss");
                 Decimal volume = this.volume.Value;
                 HttpHelper.DownloadStringAsync("Order", "Query5712",
@@ -464,7 +464,7 @@ namespace K8S.Products
                                                {
                                                    ID = UserInfoProvider.User.ID,
                                                    ProductsId = currentProduct.ProductId,
-                                                   isBuyerClick = data,
+                                                   isBuyerClick = direction,
                                                    count = volume,
                                                    forecastPrice = price,
                                                    relStopLossPrice = 0,
@@ -508,8 +508,8 @@ namespace K8S.Products
 
         private void Border_Mouseleave(object sender, MouseEventArgs e)
         {
-            Border td = sender as Border;
-            if (td != null)
+            Border border = sender as Border;
+            if (border != null)
             {
                 Mouse.OverrideCursor = null;
             }
@@ -517,27 +517,27 @@ namespace K8S.Products
 
         private void Border_MouseEnter(object sender, MouseEventArgs e)
         {
-            Border td = sender as Border;
-            if (td != null)
+            Border border = sender as Border;
+            if (border != null)
             {
                 // The cursor and tooltip mirror the same ClickCount and AllowFlashTrade rules that
                 // border_MouseLeftButtonDown applies.
                 if (SystemConfig.ClickCount == 0 || UserInfoProvider.User.AllowFlashTrade != "true")
                 {
                     Mouse.OverrideCursor = null;
-                    td.ToolTip = "创建订单";
+                    border.ToolTip = "创建订单";
                     return;
                 }
-                string operation = td.Tag.ToString();
+                string operation = border.Tag.ToString();
                 if (SystemConfig.ClickCount == 1)
                 {
                     Mouse.OverrideCursor = SystemConfig.Cursor1;
                     if (operation == "sell")
                     {
-                        td.ToolTip = "单击闪电交易卖出";
+                        border.ToolTip = "单击闪电交易卖出";
                         return;
                     }
-                    td.ToolTip = "单击闪电交易买入";
+                    border.ToolTip = "单击闪电交易买入";
                     return;
                 }
                 if (SystemConfig.ClickCount == 2)
@@ -545,10 +545,10 @@ namespace K8S.Products
                     Mouse.OverrideCursor = SystemConfig.Cursor2;
                     if (operation == "sell")
                     {
-                        td.ToolTip = "双击闪电交易卖出";
+                        border.ToolTip = "双击闪电交易卖出";
                         return;
                     }
-                    td.ToolTip = "双击闪电交易买入";
+                    border.ToolTip = "双击闪电交易买入";
                 }
             }
         }
@@ -850,9 +850,8 @@ namespace K8S.Products
             else
             {
                 SolidColorBrush sb = block.Background as SolidColorBrush;
-                Color mce = sb.Color;
                 // The alpha channel is dropped, so the chart colour is always opaque.
-                color = System.Drawing.Color.FromArgb(mce.R, sb.Color.G, sb.Color.B);
+                color = System.Drawing.Color.FromArgb(sb.Color.R, sb.Color.G, sb.Color.B);
             }
             if (propertyName == "background")
             {
