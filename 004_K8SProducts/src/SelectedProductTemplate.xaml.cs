@@ -104,29 +104,29 @@ namespace K8S.Products
         /// With scale 0, a fraction is allowed only if it is all zeros, e.g. "5.00". A trailing dot
         /// such as "5." is rejected. The parsed value is also stored in val.
         /// </summary>
-        private bool TestNumber(int scale,string str,float max,float min)
+        private bool TestNumber(int scale,string text,float max,float min)
         {
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(text))
             {
                 return false;
             }
             // Any minus sign is rejected outright, so negative sizes never reach the range check
             // even though the spinner minimum is decimal.MinValue.
-            if (str.Contains("-"))
+            if (text.Contains("-"))
             {
                 return false;
             }
-            if (str.Contains("."))
+            if (text.Contains("."))
             {
-                string str1 = str.Substring(str.IndexOf('.') + 1);
-                int len = str1.Length;
+                string fraction = text.Substring(text.IndexOf('.') + 1);
+                int len = fraction.Length;
                 if (len < 1)
                 {
                     return false;
                 }
                 if (scale == 0)
                 {
-                    foreach (char c in str1.ToCharArray())
+                    foreach (char c in fraction.ToCharArray())
                     {
                         if (c != '0')
                         {
@@ -144,7 +144,7 @@ namespace K8S.Products
 
                 try
                 {
-                    val = float.Parse(str);
+                    val = float.Parse(text);
                     // Compares as float, so limits and input are rounded to single precision
                     // before comparison. Values near a bound may test differently from their
                     // decimal form.
@@ -158,7 +158,7 @@ namespace K8S.Products
 
             try
             {
-                this.val = float.Parse(str);
+                this.val = float.Parse(text);
                 return val >= min && val <= max;
             }
             catch

@@ -314,19 +314,19 @@ namespace K8S.Products
         /// max]; for example, with scale 2 and a range of 0.01 to 10, "0.015" fails and "1.5"
         /// passes.
         /// </summary>
-        private bool TestNumber(int scale, string str, float max, float min)
+        private bool TestNumber(int scale, string text, float max, float min)
         {
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(text))
             {
                 return false;
             }
-            if (str.Contains("-"))
+            if (text.Contains("-"))
             {
                 return false;
             }
-            if (str.Contains("."))
+            if (text.Contains("."))
             {
-                string follow = str.Substring(str.IndexOf('.') + 1);
+                string follow = text.Substring(text.IndexOf('.') + 1);
                 int length = follow.Length;
                 if (length < 1)
                 {
@@ -351,7 +351,7 @@ namespace K8S.Products
                 }
                 try
                 {
-                    val = Single.Parse(str);
+                    val = Single.Parse(text);
                     return val >= min && val <= max;
                 }
                 catch (Exception)
@@ -361,7 +361,7 @@ namespace K8S.Products
             }
             try
             {
-                val = Single.Parse(str);
+                val = Single.Parse(text);
                 return val >= min && val <= max;
             }
             catch
