@@ -60,18 +60,18 @@ namespace K8S.Products
         {
             switch (places)
             {
-                case 0: return new decimal(1);
-                case 1: return new decimal(1, 0, 0, false, 1);
-                case 2: return new decimal(1, 0, 0, false, 2);
-                case 3: return new decimal(1, 0, 0, false, 3);
-                case 4: return new decimal(1, 0, 0, false, 4);
-                case 5: return new decimal(1, 0, 0, false, 5);
-                case 6: return new decimal(1, 0, 0, false, 6);
-                case 7: return new decimal(1, 0, 0, false, 7);
-                case 8: return new decimal(1, 0, 0, false, 8);
-                case 9: return new decimal(1, 0, 0, false, 9);
-                case 10: return new decimal(1, 0, 0, false, 9);
-                default: return new decimal(1);
+                case 0: return 1M;
+                case 1: return 0.1M;
+                case 2: return 0.01M;
+                case 3: return 0.001M;
+                case 4: return 0.0001M;
+                case 5: return 0.00001M;
+                case 6: return 0.000001M;
+                case 7: return 0.0000001M;
+                case 8: return 0.00000001M;
+                case 9: return 0.000000001M;
+                case 10: return 0.000000001M;
+                default: return 1M;
             }
         }
 
