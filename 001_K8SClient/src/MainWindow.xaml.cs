@@ -117,12 +117,12 @@ namespace K8S.Client
 				ToggleWindowState();
 			};
 
-			SystemLock.TimoutChanged += (timeout) =>
+			SystemLock.TimeoutChanged += (timeout) =>
 			{
 				ToggleTimeOut();
 			};
 
-			UserInfoProvider.User.FlashTradeChagned += (allow) =>
+			UserInfoProvider.User.FlashTradeChanged += (allow) =>
 			{
 				this.Dispatcher.Invoke(new Action(() =>
 				{
@@ -587,8 +587,8 @@ namespace K8S.Client
 				// "BrushWindowNormal" here, "BrushWindowMaximized" below. FindResource throws if
 				// the key is missing.
 				string res = "BrushWindow" + this.WindowState;
-				blockWidnow.Background = this.FindResource(res) as ImageBrush;
-				blockWidnow.ToolTip = "窗口模式";
+				blockWindow.Background = this.FindResource(res) as ImageBrush;
+				blockWindow.ToolTip = "窗口模式";
 				itemFullScreen.IsChecked = false;
 				itemWindowMode.IsChecked = true;
 			}
@@ -597,8 +597,8 @@ namespace K8S.Client
 				this.WindowStyle = WindowStyle.None;
 				this.WindowState = WindowState.Maximized;
 				string res = "BrushWindow" + this.WindowState;
-				blockWidnow.Background = this.FindResource(res) as ImageBrush;
-				blockWidnow.ToolTip = "全屏模式";
+				blockWindow.Background = this.FindResource(res) as ImageBrush;
+				blockWindow.ToolTip = "全屏模式";
 				itemFullScreen.IsChecked = true;
 				itemWindowMode.IsChecked = false;
 			}

@@ -91,7 +91,7 @@ namespace K8S.Client {
         
         internal System.Windows.Controls.TextBlock blockLayout;
         
-        internal System.Windows.Controls.TextBlock blockWidnow;
+        internal System.Windows.Controls.TextBlock blockWindow;
         
         internal AvalonDock.DockingManager dmProducts;
         
@@ -184,10 +184,10 @@ namespace K8S.Client {
             Model.SystemConfig.WindowStyleChanged += delegate(WindowStyle state) {
                 ToggleWindowState();
             };
-            SystemLock.TimoutChanged += delegate(long timeout) {
+            SystemLock.TimeoutChanged += delegate(long timeout) {
                 ToggleTimeOut();
             };
-            Model.UserInfoProvider.User.FlashTradeChagned += delegate(string allow) {
+            Model.UserInfoProvider.User.FlashTradeChanged += delegate(string allow) {
                 this.Dispatcher.Invoke(new Action(delegate
                 {
                     if (allow == "true")
@@ -506,8 +506,8 @@ namespace K8S.Client {
                 this.WindowState = WindowState.Normal;
 
                 string strBrush = "BrushWindow" + this.WindowState.ToString();
-                blockWidnow.Background = (this.FindResource(strBrush) as ImageBrush);
-                blockWidnow.ToolTip = "窗口模式";
+                blockWindow.Background = (this.FindResource(strBrush) as ImageBrush);
+                blockWindow.ToolTip = "窗口模式";
                 itemFullScreen.IsChecked = false;
                 itemWindowMode.IsChecked = true;
             }
@@ -516,8 +516,8 @@ namespace K8S.Client {
                 this.WindowState = WindowState.Maximized;
 
                 string strBrush = "BrushWindow" + this.WindowState.ToString();
-                blockWidnow.Background = (this.FindResource(strBrush) as ImageBrush);
-                blockWidnow.ToolTip = "全屏模式";
+                blockWindow.Background = (this.FindResource(strBrush) as ImageBrush);
+                blockWindow.ToolTip = "全屏模式";
                 itemFullScreen.IsChecked = true;
                 itemWindowMode.IsChecked = false;
             }
@@ -1279,10 +1279,10 @@ namespace K8S.Client {
             #line hidden
             return;
             case 51:
-            this.blockWidnow = ((System.Windows.Controls.TextBlock)(target));
+            this.blockWindow = ((System.Windows.Controls.TextBlock)(target));
             
             #line 598 "..\..\MainWindow.xaml"
-            this.blockWidnow.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.MenuBlock_MouseLeftButtonDown);
+            this.blockWindow.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.MenuBlock_MouseLeftButtonDown);
             
             #line default
             #line hidden

@@ -13,20 +13,20 @@ namespace K8S.Client
     /// </summary>
     public static class SystemLock
     {
-        public static event Action<long> TimoutChanged;
+        public static event Action<long> TimeoutChanged;
 
         private static long timeOut = -1;
         public static long TimeOut
         {
             get { return timeOut; }
-            set { timeOut = value; if (TimoutChanged != null) { TimoutChanged(value); } }
+            set { timeOut = value; if (TimeoutChanged != null) { TimeoutChanged(value); } }
         }
 
         private static DateTime lastInput = DateTime.Now;
         private static bool locked;
         private static DispatcherTimer timer;
 
-        // First touched on the UI thread (MainWindow's constructor subscribes TimoutChanged).
+        // First touched on the UI thread (MainWindow's constructor subscribes TimeoutChanged).
         static SystemLock()
         {
             InputManager.Current.PreProcessInput += (s, e) => lastInput = DateTime.Now;

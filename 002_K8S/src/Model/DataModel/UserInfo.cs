@@ -20,7 +20,7 @@ namespace K8S.Model.DataModel
         private string accountMoney;
         private string accountNet;
         private string marginOccupied;
-        private string avaliableOccupied;
+        private string availableOccupied;
         private string lossWarnRate;
         private string profitAndLoss;
         private string profitAndLossNet;
@@ -46,10 +46,10 @@ namespace K8S.Model.DataModel
         /// <summary>
         /// 禁止闪电交易标志监听事件
         /// </summary>
-        public event Action<string> FlashTradeChagned;
+        public event Action<string> FlashTradeChanged;
         /// <summary>
         /// Starts as "false", so flash trading stays off until a value is assigned. That assignment
-        /// also raises FlashTradeChagned.
+        /// also raises FlashTradeChanged.
         /// </summary>
         private string allowFlashTrade = "false";
         private string allowReverseTrade;
@@ -93,7 +93,7 @@ namespace K8S.Model.DataModel
         public string AccountMoney { get { return accountMoney; } set { accountMoney = value; OnPropertyChanged("AccountMoney"); } }
         public string AccountNet { get { return accountNet; } set { accountNet = value; OnPropertyChanged("AccountNet"); } }
         public string MarginOccupied { get { return marginOccupied; } set { marginOccupied = value; OnPropertyChanged("MarginOccupied"); } }
-        public string AvailableOccupied { get { return avaliableOccupied; } set { avaliableOccupied = value; OnPropertyChanged("AvailableOccupied"); } }
+        public string AvailableOccupied { get { return availableOccupied; } set { availableOccupied = value; OnPropertyChanged("AvailableOccupied"); } }
         public string LossWarnRate { get { return lossWarnRate; } set { lossWarnRate = value; OnPropertyChanged("LossWarnRate"); } }
         public string ProfitAndLoss { get { return profitAndLoss; } set { profitAndLoss = value; OnPropertyChanged("ProfitAndLoss"); } }
         public string ProfitAndLossNet { get { return profitAndLossNet; } set { profitAndLossNet = value; OnPropertyChanged("ProfitAndLossNet"); } }
@@ -117,10 +117,10 @@ namespace K8S.Model.DataModel
         /// </summary>
         public Visibility BulkWareVisibility { get { return bulkWareVisibility; } set { bulkWareVisibility = value; OnPropertyChanged("BulkWareVisibility"); } }
         /// <summary>
-        /// Raises PropertyChanged first, then FlashTradeChagned with the new value. Both fire on
+        /// Raises PropertyChanged first, then FlashTradeChanged with the new value. Both fire on
         /// every set, even when the value is unchanged, so subscribers must tolerate repeats.
         /// </summary>
-        public string AllowFlashTrade { get { return allowFlashTrade; } set { allowFlashTrade = value; OnPropertyChanged("AllowFlashTrade"); if (FlashTradeChagned != null) { FlashTradeChagned(value); } } }
+        public string AllowFlashTrade { get { return allowFlashTrade; } set { allowFlashTrade = value; OnPropertyChanged("AllowFlashTrade"); if (FlashTradeChanged != null) { FlashTradeChanged(value); } } }
         public string AllowReverseTrade { get { return allowReverseTrade; } set { allowReverseTrade = value; OnPropertyChanged("AllowReverseTrade"); } }
         public string AllowTwowayTrade { get { return allowTwowayTrade; } set { allowTwowayTrade = value; OnPropertyChanged("AllowTwowayTrade"); } }
         public string IsValidTime { get { return isValidTime; } set { isValidTime = value; OnPropertyChanged("IsValidTime"); } }
@@ -141,7 +141,7 @@ namespace K8S.Model.DataModel
             public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
         /// The name passed must match the property name exactly, not the field name (for example
-        /// "AvailableOccupied", not "avaliableOccupied"), or bound views will not refresh.
+        /// "AvailableOccupied", not "availableOccupied"), or bound views will not refresh.
         /// </summary>
         private void OnPropertyChanged(string property)
         {
