@@ -464,7 +464,7 @@ namespace K8S.Orders
         /// <summary>
         /// The Tag of the clicked border ("buy" or "sell") sets the side.
         /// </summary>
-        private void Trade_MouseLeftButtondDown(object sender, MouseButtonEventArgs e)
+        private void Trade_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             (sender as Border).Focus();
 
