@@ -506,7 +506,7 @@ namespace K8S.Products
             }
         }
 
-        private void Border_Mouseleave(object sender, MouseEventArgs e)
+        private void Border_MouseLeave(object sender, MouseEventArgs e)
         {
             Border border = sender as Border;
             if (border != null)
