@@ -11,7 +11,7 @@ using Xunit;
 namespace K8S.Tests
 {
     /// <summary>
-    /// KLineDataProvider (002_K8S, compiled in by link) against the stand-in quote server. The
+    /// KLineDataProvider (K8S, compiled in by link) against the stand-in quote server. The
     /// provider and ReceiverManager are static: the provider is started once, on this class's server.
     /// </summary>
     public sealed class KLineServer : IDisposable
